@@ -1,0 +1,10 @@
+/*
+ * Starts the scale.
+ */
+namespace MITEVEX.PaintScale.Interfaces
+{
+    public interface IScaleStarter
+    {
+        void Start();
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Scale keys. None is the zero value, so an unassigned key press reads as None.
+ */
+namespace MITEVEX.PaintScale.Interfaces
+{
+    public enum ScaleKeyPress
+    {
+        None,
+        Enter,
+        Escape,
+        DownArrow,
+        UpArrow,
+        Menu,
+        Factor,
+        OnOff
+    }
+}

@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+
+namespace MITEVEX.PaintScale.UIClient
+{
+    public class Message
+    {
+        [JsonProperty(PropertyName = "type", TypeNameHandling = TypeNameHandling.None)]
+        public string Type { get; set; }
+        [JsonProperty(PropertyName = "payload", TypeNameHandling = TypeNameHandling.None)]
+        public object Payload { get; set; }
+
+        public override string ToString()
+        {
+            return $"{Type}{Payload}";
+        }
+    }
+}

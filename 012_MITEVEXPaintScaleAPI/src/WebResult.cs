@@ -1,0 +1,13 @@
+/*
+ * Statuses shared by read and post results; only posts set DataAccepted.
+ */
+namespace MITEVEX.PaintScale.API
+{
+    public enum WebResult
+    {
+        NoDataAvailable,
+        Unauthorized,
+        DataAvailable,
+        DataAccepted
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Data-free command; receivers act on its type alone, as it carries no batch.
+ */
+namespace MITEVEX.PaintScale.UserInterface
+{
+	public class StartManualPourCommand : IUserCommand
+	{
+	}
+}
