@@ -1,0 +1,9 @@
+/*
+ * An event of the batch workflow.
+ */
+namespace MITEVEX.PaintScale.UserInterface
+{
+	public interface IBatchEvent : IUserEvent
+	{
+	}
+}

@@ -1,0 +1,9 @@
+/*
+ * The legacy Mettler Toledo scale as a user interface with the legacy command events.
+ */
+namespace MITEVEX.PaintScale.UserInterface
+{
+	public interface IMetterToldedoClient : IUserInterface, ILegacyUserInterface
+	{
+	}
+}
