@@ -6,7 +6,7 @@ using System;
 
 namespace MITEVEX.PaintScale.Interfaces
 {
-    public interface ISartoriusDevice : IDisposable
+    public interface ISartoriusDevice : IScaleDevice
     {
         bool? Disposed { get; }
 

@@ -12,6 +12,14 @@ namespace MITEVEX.PaintScale.Interfaces
         UpArrow,
         Menu,
         Factor,
-        OnOff
+        OnOff,
+        Next,
+        Previous,
+        Transfer,
+        Start,
+        Clear,
+        Zero,
+        Tare,
+        Continue
     }
 }

@@ -24,7 +24,7 @@ namespace MITEVEX.PaintScale.Mettler
     /// Holds no weight state of its own: every reading and prompt goes through the shared device,
     /// so calls from different threads interleave on one port.
     /// </summary>
-    public class MettlerClient : IScaleInterface
+    public class MettlerClient : IScaleInterface, IUserInterface
     {
         /// <summary>
         /// Draws screens on the same device the client sends commands to. It is built in the

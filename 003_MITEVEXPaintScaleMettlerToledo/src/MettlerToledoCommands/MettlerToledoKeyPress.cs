@@ -12,7 +12,7 @@ namespace MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands
 
         /// <summary>
         /// Exact string match: "7" and "8" both give Tare, and any code outside 1 to 8 gives
-        /// Undefined rather than throwing.
+        /// None rather than throwing.
         /// </summary>
         private static ScaleKeyPress KeyPressFromString(string value)
         {
@@ -26,7 +26,7 @@ namespace MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands
                 case "6": return ScaleKeyPress.Zero;
                 case "7": return ScaleKeyPress.Tare;
                 case "8": return ScaleKeyPress.Tare;
-                default: return ScaleKeyPress.Undefined;
+                default: return ScaleKeyPress.None;
             }
         }
 

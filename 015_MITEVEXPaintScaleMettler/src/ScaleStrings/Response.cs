@@ -236,7 +236,9 @@ namespace MITEVEX.PaintScale.Mettler.ScaleStrings
             UpArrow,
             Menu,
             Factor,
-            OnOff
+            OnOff,
+            UpperLeft = Enter,
+            UpperRight = Escape
         }
 
         public KeyPress(ResponseType type, string[] parameters) : base(type, parameters)

@@ -2,7 +2,7 @@
  * Contract for one scale screen: its main and secondary text, whether it shows weight, and
  * optional mapping of key presses to user commands.
  */
-using MITEVEX.PaintScale.Mettler.ScaleStrings.KeyPress;
+using static MITEVEX.PaintScale.Mettler.ScaleStrings.KeyPress;
 using MITEVEX.PaintScale.UserInterface;
 
 namespace MITEVEX.PaintScale.Mettler.Screen

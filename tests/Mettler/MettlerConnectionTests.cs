@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using MITEVEX.PaintScale.Domain;
+using MITEVEX.PaintScale.Mettler;
+using MITEVEX.PaintScale.Tests.Support;
+using MITEVEX.PaintScale.UserInterface;
+using NUnit.Framework;
+
+namespace MITEVEX.PaintScale.Tests.Mettler
+{
+    public class MettlerConnectionTests
+    {
+        [TestCase("BBA242", ScaleModel.Mettler)]
+        [TestCase("Panda", ScaleModel.Panda)]
+        public void Open_FindsAnAnsweringScaleWithItsModel(string model, ScaleModel expected)
+        {
+            using var scale = new ScaleOnPseudoTerminal(ScaleOnPseudoTerminal.Mettler("B123456789", model));
+
+            var result = new MettlerConnectionOpener().Open(scale.PortName);
+
+            Assert.That(result.ScaleDeviceFound, Is.True);
+            Assert.That(result.DeviceState.SerialNumber, Is.EqualTo("B123456789"));
+            Assert.That(result.DeviceState.ScaleModel, Is.EqualTo(expected));
+            Assert.That(result.DeviceState.ScaleClient.GetScaleModel(), Is.EqualTo(expected));
+            result.ScaleDevice.Dispose();
+        }
+
+        [Test]
+        public void Open_RefusesAnUnknownModelAndASilentScale()
+        {
+            using (var unknown = new ScaleOnPseudoTerminal(ScaleOnPseudoTerminal.Mettler("B1", "XS204")))
+            {
+                Assert.That(new MettlerConnectionOpener().Open(unknown.PortName).ScaleDeviceFound, Is.False);
+            }
+            using (var silent = new ScaleOnPseudoTerminal(_ => null))
+            {
+                Assert.That(new MettlerConnectionOpener().Open(silent.PortName).ScaleDeviceFound, Is.False);
+                Assert.That(silent.Received.Take(), Is.EqualTo("I4"));
+            }
+        }
+
+        [Test]
+        public void PourScreen_TurnsKey1IntoTheScreensTareCommand()
+        {
+            using var scale = new ScaleOnPseudoTerminal(ScaleOnPseudoTerminal.Mettler("B1", "BBA242"));
+            var result = new MettlerConnectionOpener().Open(scale.PortName);
+            var client = (IUserInterface)result.DeviceState.ScaleClient;
+            var ingredients = new List<Ingredient> { new Ingredient { DisplayName = "Red 100", TargetAmountInGrams = 50 } };
+            while (scale.Received.TryTake(out _)) { }
+
+            var waiting = System.Threading.Tasks.Task.Run(() =>
+                client.SendEventAndWaitForCommand(new PourIngredientEvent(7, "RO-1", 1, ingredients), CancellationToken.None));
+            Assert.That(scale.Received.Take(), Is.EqualTo("DW"));
+            Assert.That(scale.Received.Take(), Is.EqualTo("D2 \"Red 100\""));
+            scale.Send("K C 1");
+
+            Assert.That(waiting.Wait(5000), Is.True);
+            Assert.That(waiting.Result, Is.InstanceOf<TareWeightCommand>());
+            Assert.That(((TareWeightCommand)waiting.Result).BatchId, Is.EqualTo(7));
+            result.ScaleDevice.Dispose();
+        }
+    }
+}

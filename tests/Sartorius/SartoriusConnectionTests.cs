@@ -1,0 +1,36 @@
+using MITEVEX.PaintScale.Common;
+using MITEVEX.PaintScale.Interfaces;
+using MITEVEX.PaintScale.Sartorius;
+using NSubstitute;
+using NUnit.Framework;
+
+namespace MITEVEX.PaintScale.Tests.Sartorius
+{
+    public class SartoriusConnectionTests
+    {
+        [Test]
+        public void FakeSartorius_GivesItsSerialNumberAndScriptedWeights()
+        {
+            var options = new RuntimeOptions { UseFakeSartorius = true, Instructions = "10,-3" };
+            var opener = new SartoriusConnectionOpener(new SartoriusWrapper(), Substitute.For<ILogger>(), options);
+
+            var result = opener.Open("/dev/ttyUSB7");
+
+            Assert.That(result.ScaleDeviceFound, Is.True);
+            Assert.That(result.DeviceState.SerialNumber, Is.EqualTo("9999999999"));
+            var client = result.DeviceState.ScaleClient;
+            Assert.That(client.GetChangeInWeight(50), Is.EqualTo(60m));
+            Assert.That(client.GetChangeInWeight(50), Is.EqualTo(47m));
+            Assert.That(client.GetChangeInWeight(50), Is.EqualTo(50m));
+            result.ScaleDevice.Dispose();
+        }
+
+        [Test]
+        public void RealDriver_WithNoSartoriusAttached_FindsNone()
+        {
+            var opener = new SartoriusConnectionOpener(new SartoriusWrapper(), Substitute.For<ILogger>(), new RuntimeOptions());
+
+            Assert.That(opener.Open("/dev/ttyUSB7").ScaleDeviceFound, Is.False);
+        }
+    }
+}
