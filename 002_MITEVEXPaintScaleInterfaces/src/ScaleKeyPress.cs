@@ -20,6 +20,17 @@ namespace MITEVEX.PaintScale.Interfaces
         Clear,
         Zero,
         Tare,
-        Continue
+        Continue,
+        Select,
+        KeyboardSelect,
+        Yes,
+        No,
+        Print,
+        MainDisplayMenu,
+        F5,
+        Abort,
+        ConfirmRecalc,
+        CancelRecalc,
+        Cancel
     }
 }

@@ -7,6 +7,9 @@ namespace MITEVEX.PaintScale.Interfaces
     {
         Registered,
         NotRegistered,
-        ScaleNotConnected
+        ScaleNotConnected,
+        Disabled,
+        InProgress,
+        Failed
     }
 }

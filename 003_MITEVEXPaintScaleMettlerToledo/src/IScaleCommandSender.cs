@@ -5,6 +5,6 @@ namespace MITEVEX.PaintScale.MettlerToledo
 {
     public interface IScaleCommandSender
     {
-        void HandleMettlerCommands(MettlerToledoCommands.CommandType comm, string value);
+        void HandleMettlerCommands(MettlerToledoCommands.CommandType comm, string value = "");
     }
 }

@@ -11,6 +11,7 @@ namespace MITEVEX.PaintScale.Starter
 
     using MITEVEX.PaintScale.Interfaces;
     using MITEVEX.PaintScale.Interfaces.Workflows;
+    using IBatchWorkflow = MITEVEX.PaintScale.Interfaces.Workflows.IBatchWorkflow;
     using MITEVEX.PaintScale.Logger;
 
     public class ApplicationManager : IApplicationManager

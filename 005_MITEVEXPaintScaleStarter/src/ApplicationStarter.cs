@@ -10,6 +10,7 @@ namespace MITEVEX.PaintScale.Starter
 {
     using System.IO;
     using System.Threading;
+    using CancellationToken = System.Threading.CancellationToken;
 
     using MITEVEX.PaintScale.Common;
     using MITEVEX.PaintScale.Interfaces;

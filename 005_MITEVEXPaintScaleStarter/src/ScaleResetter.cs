@@ -9,6 +9,7 @@ namespace MITEVEX.PaintScale.Starter
 
     using MITEVEX.PaintScale.Common;
     using MITEVEX.PaintScale.MettlerToledo;
+    using MettlerToledoCommands = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 
     public class ScaleResetter : IScaleResetter
     {
@@ -24,7 +25,7 @@ namespace MITEVEX.PaintScale.Starter
 
         public void ResetScale()
         {
-            _scaleCommandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.RESET, string.Empty);
+            _scaleCommandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.ResetScale, string.Empty);
             _scaleCommandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.EXIT, string.Empty);
             _delayCoordinator.Delay(TimeSpan.FromMilliseconds(500));
         }

@@ -39,8 +39,8 @@ namespace MITEVEX.PaintScale
         public void HandleEvent(BatchEventType eventType, Batch batch)
         {
             // Other event types fall through and are ignored.
-            if (eventType == BatchEventType.OverPourRecalc) HandleOverPourRecalc(batch);
-            if (eventType == BatchEventType.UnderPourRecalc) HandleUnderPourRecalc(batch);
+            if (eventType == BatchEventType.Overpour) HandleOverPourRecalc(batch);
+            if (eventType == BatchEventType.Underpour) HandleUnderPourRecalc(batch);
         }
 
         private void HandleUnderPourRecalc(Batch batch)
@@ -52,7 +52,7 @@ namespace MITEVEX.PaintScale
             _dispatcher.KeyPressed += OnKeyPressed;
             _batch = batch;
 
-            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.WriteToSecondaryDisplay, Properties.Resources.UnderPourRecalculateMessage);
+            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplaySecondaryText, Properties.Resources.UnderPourRecalculateMessage);
             _waitingForConfirmation = true;
                 
             // Blocks the caller in 35 ms steps. Keys other than confirm or cancel keep it waiting,
@@ -82,7 +82,7 @@ namespace MITEVEX.PaintScale
 
             // Same flow as the under-pour path, except for the message shown and the recalculation
             // method called on confirm.
-            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.WriteToSecondaryDisplay, Properties.Resources.RecalculateMessage);
+            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplaySecondaryText, Properties.Resources.RecalculateMessage);
             _waitingForConfirmation = true;
                 
             while (_waitingForConfirmation)

@@ -128,7 +128,7 @@ namespace MITEVEX.PaintScale
 
             // Skips are only logged and never reach the coordinator, so they cannot trigger a
             // recalculation.
-            if (eventType == BatchEventType.Skip)
+            if (eventType == BatchEventType.IngredientSkipped)
             {
                 _logger.WriteLine("Skipped {0} grams of {1} for batch ID: {2}", batchEventArgs.IngredientTargetAmountInGrams,
                     batchEventArgs.IngredientDisplayName, batchEventArgs.BatchId);
@@ -151,7 +151,7 @@ namespace MITEVEX.PaintScale
         /// </summary>
         private void OnRecalcCompleted(RecalculationStatus status)
         {
-            if (status == RecalculationStatus.Passed)
+            if (status == RecalculationStatus.Completed)
             {
                 _batch.Recalculated = true;
                 var recalcFlow = _batchCommandGenerator.CreateRecalculatedWorkflow(_commandPayload, OnBatchCompleted);
@@ -193,7 +193,7 @@ namespace MITEVEX.PaintScale
                 
                 var result = _batchClient.GetBatch(command.BatchId);
 
-                if (result.WebResult != WebResult.Success)
+                if (result.WebResult != WebResult.DataAvailable)
                 {
                     _batchWorkflowFacade.HandleEvent(new BatchNotFoundEvent(command.BatchId, "Batch Not Found"));
                     return;

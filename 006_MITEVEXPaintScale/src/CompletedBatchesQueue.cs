@@ -8,6 +8,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using MITEVEX.PaintScale.Domain;
+using MITEVEX.PaintScale.Domain.ExtensionMethods;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.WebAdapters;
 

@@ -23,18 +23,18 @@ namespace MITEVEX.PaintScale
         {
             _commandSender = commandSender;
             _dispatcher = dispatcher;
-            _confirmResult = Confirm.NONE;
+            _confirmResult = Confirm.Unknown;
         }
 
         public Confirm PromptForConfirm(string message)
         {
             // Resets the answer from any earlier prompt, so this wait does not end at once.
             _confirmed = false;
-            _confirmResult = Confirm.NONE;
+            _confirmResult = Confirm.Unknown;
             // Subscribes before the message is written, so a key pressed right after the prompt
             // appears is not missed.
             _dispatcher.KeyPressed += HandleKeyPress;
-            _commandSender.HandleMettlerCommands(CommandType.WriteToSecondaryDisplay, message);
+            _commandSender.HandleMettlerCommands(CommandType.DisplaySecondaryText, message);
             WaitForConfirmation();
             _dispatcher.KeyPressed -= HandleKeyPress;
             return _confirmResult;
@@ -53,7 +53,7 @@ namespace MITEVEX.PaintScale
             if (press == ScaleKeyPress.Yes || press == ScaleKeyPress.No)
             {
                 _confirmed = true;
-                _confirmResult = press == ScaleKeyPress.Yes ? Confirm.YES : Confirm.NO;
+                _confirmResult = press == ScaleKeyPress.Yes ? Confirm.Yes : Confirm.No;
             }
         }
     }

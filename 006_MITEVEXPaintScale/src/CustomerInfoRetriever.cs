@@ -33,7 +33,7 @@ namespace MITEVEX.PaintScale
         public int? GetCustomerInfoCount()
         {
             var retrieveResult = _dataRetriever.Retrieve("/api/scaleservices/getcustomerinfocount");
-            if (retrieveResult.WebResult != WebResult.Success)
+            if (retrieveResult.WebResult != WebResult.DataAvailable)
                 return null;
             
             if(int.TryParse(retrieveResult.Data,out var count))
@@ -45,7 +45,7 @@ namespace MITEVEX.PaintScale
         public string GetCustomerInfo()
         {
             var retrieveResult = _dataRetriever.Retrieve("/api/scaleservices/getcustomerinfo");
-            if (retrieveResult.WebResult == WebResult.Success)
+            if (retrieveResult.WebResult == WebResult.DataAvailable)
                 return retrieveResult.Data;
 
             // A failure and an empty body both come back as an empty string.

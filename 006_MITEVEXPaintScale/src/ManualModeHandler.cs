@@ -10,6 +10,7 @@ using System.Reflection.Emit;
 using System.Threading;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MettlerToledo;
+using MettlerToledoCommands = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 
 
 namespace MITEVEX.PaintScale
@@ -54,14 +55,14 @@ namespace MITEVEX.PaintScale
 
             _onManualModeExit = onManualModeExit;
             _applicationCache.ManualMode = true;
-            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.Reset);
+            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.ResetScale);
             // Sends the commands 100 ms apart, so the method blocks for about 400 ms in total.
             Thread.Sleep(100);
             _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.ActualNetWeightDisplay);
             Thread.Sleep(100);
             _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.StableWeightUpdates);
             Thread.Sleep(100);
-            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.WriteToSecondaryDisplay,
+            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplaySecondaryText,
                 Properties.Resources.PressEscToExitManualMode);
             Thread.Sleep(100);
         }

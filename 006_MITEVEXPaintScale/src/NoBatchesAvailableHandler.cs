@@ -11,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MettlerToledo;
+using MettlerToledoCommands = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 using MITEVEX.PaintScale.WebAdapters;
 
 namespace MITEVEX.PaintScale
@@ -61,12 +62,12 @@ namespace MITEVEX.PaintScale
             // waits early.
             ResetWaitHandles();
 
-            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.WriteToSecondaryDisplay, Properties.Resources.ManualMode);
+            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplaySecondaryText, Properties.Resources.ManualMode);
             // Select leads to manual mode; 15 seconds without Select leads to sleep.
             WaitUntilKeyPressOrSleepTimerExpired();
             if (_sleepTimerExpired)
             {
-                _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.WriteToSecondaryDisplay,
+                _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplaySecondaryText,
                     Properties.Resources.SingleUserSleepingIndicator);
                 SetupLongKeyEvent();
                 _dispatcher.KeyPressed += OnKeyPressedWhileScaleIsInSleep;

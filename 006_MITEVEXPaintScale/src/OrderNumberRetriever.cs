@@ -31,7 +31,7 @@ namespace MITEVEX.PaintScale
         public int? OrderNumbersCount()
         {
             var orderNumberCountResult = _dataRetriever.Retrieve("/api/scaleservices/getordernumbercount");
-            if (orderNumberCountResult.WebResult != WebResult.Succeeded)
+            if (orderNumberCountResult.WebResult != WebResult.DataAvailable)
             {
                 return null;
             }
@@ -52,7 +52,7 @@ namespace MITEVEX.PaintScale
 
             // Callers cannot tell a failed call from an empty list, since both give an empty
             // string.
-            return orderNumberResult.WebResult == WebResult.Succeeded ? orderNumberResult.Data : string.Empty;
+            return orderNumberResult.WebResult == WebResult.DataAvailable ? orderNumberResult.Data : string.Empty;
         }
 
         [Obsolete]

@@ -39,15 +39,15 @@ namespace MITEVEX.PaintScale
             var outsideTolerance = Math.Abs(percentDiff) > TOLERANCE;
 
             if (diff > 0 && outsideTolerance)
-                    return BatchEventType.OverPour;
+                    return BatchEventType.Overpour;
 
             // An under-pour counts only on the first ingredient and only once, since
             // RecalculateUnderPour sets ActualRecorded. Target 100 and poured 95 give -0.05, so
             // UnderPour.
             if (diff < 0 && outsideTolerance && ingredientOrder == 1 && !actualRecorded)
-                return BatchEventType.UnderPour;
+                return BatchEventType.Underpour;
 
-            return BatchEventType.OnTarget;
+            return BatchEventType.NoRecalc;
         }
 
         public void RecalculateOverpour(Batch batch)

@@ -28,7 +28,7 @@ namespace MITEVEX.PaintScale
 
         public void Start()
         {
-            _commandSender.HandleMettlerCommands(CommandType.Reset);
+            _commandSender.HandleMettlerCommands(CommandType.ResetScale);
             WaitForScaleReset();
             // Gives the scale a second after its reset answer before the zero commands are sent.
             Thread.Sleep(1000);

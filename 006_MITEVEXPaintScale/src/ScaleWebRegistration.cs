@@ -88,7 +88,7 @@ namespace MITEVEX.PaintScale
                         RegistrationComplete registrationComplete =
                             new RegistrationComplete(_applicationCache.SerialNumber);
                         _scaleRegistrationFacade.HandleEvent(registrationComplete);
-                        _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Success;
+                        _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Registered;
                         return;
                     }
                 }
@@ -171,7 +171,7 @@ namespace MITEVEX.PaintScale
                 RegistrationComplete completed = new RegistrationComplete(_applicationCache.SerialNumber);
                 _scaleRegistrationFacade.HandleEvent(completed);
                 _applicationCache.RegistrationCode = returnedRegistrationCode;
-                _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Success;
+                _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Registered;
             }
         }
 

@@ -32,7 +32,7 @@ namespace MITEVEX.PaintScale
         public int? GetUserCount()
         {
             var userCountResult = _dataRetriever.Retrieve("/api/scaleservices/getusercount");
-            if (userCountResult.WebResult != WebResult.Succeeded)
+            if (userCountResult.WebResult != WebResult.DataAvailable)
             {
                 return null;
             }
@@ -46,7 +46,7 @@ namespace MITEVEX.PaintScale
         {
             var usersResult = _dataRetriever.Retrieve("/api/scaleservices/getusers");
 
-            return usersResult.WebResult == WebResult.Succeeded ? usersResult.Data : string.Empty;
+            return usersResult.WebResult == WebResult.DataAvailable ? usersResult.Data : string.Empty;
         }
 
         [Obsolete]

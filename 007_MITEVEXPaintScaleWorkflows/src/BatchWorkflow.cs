@@ -11,9 +11,11 @@ using System;
 using System.Linq;
 using System.Threading;
 using MITEVEX.PaintScale.Domain;
+using MITEVEX.PaintScale.Domain.ExtensionMethods;
 using MITEVEX.PaintScale.API;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.Interfaces.Workflows;
+using IBatchWorkflow = MITEVEX.PaintScale.Interfaces.Workflows.IBatchWorkflow;
 using MITEVEX.PaintScale.UserInterface;
 using System.Threading.Tasks;
 using MITEVEX.PaintScale;
@@ -255,7 +257,7 @@ namespace MITEVEX.PaintScale.Workflows
 
             var data = _batchClient.TryGetBatchResult(command.BatchId);
 
-            if (data.WebResult != WebResult.Success)
+            if (data.WebResult != WebResult.DataAvailable)
                 return new BatchNotFoundEvent(command.BatchId, "Batch Not Found");
 
             // If Data or its Ingredients is null, the sum is null and the lifted comparison is

@@ -12,43 +12,28 @@ namespace MITEVEX.PaintScale.Ioc
     using StructureMap;
     using System.Net.Http;
     using API;
-    using Base.MenuItemsBuilder;
-    using Base.ViewModel;
     using Commands;
     using Common;
     using DisplayHandlers;
     using Facade;
     using Interfaces;
-    using Interfaces.IPC;
-    using Interfaces.Models;
-    using Interfaces.Popup;
     using Interfaces.Workflows;
     using Logger;
     using MenuItemsBuilder;
-    using MenuItemsBuilder.Popups;
     using Mettler;
     using MettlerToledo;
-    using Models;
-    using Printer;
     using Sartorius;
     using StructureMap.Graph;
     using Starter;
     using UIClient;
-    using UIClient.Commands;
-    using UIClient.Controls;
     using UIClient.Device;
-    using UIClient.Handlers;
     using UIClient.IPC;
     using UserInterface;
-    using UIClient.MenuItemsBuilder;
-    using UIClient.Pages;
-    using UIClient.Popup;
     using Updater;
     using WebAdapters;
     using Workflows;
     using System;
     using System.Threading;
-    using Interfaces.ViewModel;
     
 
     public static class IoC
@@ -159,7 +144,7 @@ namespace MITEVEX.PaintScale.Ioc
                 x.For<IMainDisplayHandler>().Use<MainDisplayHandler>().Singleton();
                 x.For<IManualModeHandler>().Use<ManualModeHandler>().Singleton();
                 x.For<IBatchCommandGenerator>().Use<BatchCommandGenerator>().Singleton();
-                x.For<Interfaces.IBatchWorkflow>().Use<BatchWorkflow>().Singleton();
+                x.For<Interfaces.IBatchWorkflow>().Use<PaintScale.BatchWorkflow>().Singleton();
                 x.For<IScaleStarter>().Use<ScaleStarter>();
                 // The serial port and the probe are singletons, so every consumer of ISerialPort
                 // and ISerialProbe receives the same object.

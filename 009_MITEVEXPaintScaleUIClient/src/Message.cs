@@ -7,7 +7,7 @@ namespace MITEVEX.PaintScale.UIClient
         [JsonProperty(PropertyName = "type", TypeNameHandling = TypeNameHandling.None)]
         public string Type { get; set; }
         [JsonProperty(PropertyName = "payload", TypeNameHandling = TypeNameHandling.None)]
-        public object Payload { get; set; }
+        public dynamic Payload { get; set; }
 
         public override string ToString()
         {

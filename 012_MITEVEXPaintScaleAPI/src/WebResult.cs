@@ -8,6 +8,7 @@ namespace MITEVEX.PaintScale.API
         NoDataAvailable,
         Unauthorized,
         DataAvailable,
-        DataAccepted
+        DataAccepted,
+        BadRequest
     }
 }

@@ -31,5 +31,17 @@ namespace MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands
         PresetTareValue,
         ClearDisplay,
         DisplayText,
+        EXIT,
+        ZeroSetAdvanced,
+        ShowZeroCounter,
+        SendMessageWithZ,
+        StableWeightUpdates,
+        ActualNetWeightDisplay,
+        IssueTareCommand,
+        BoxFlash,
+        Beep,
+        RequestTareWeight,
+        TriggerMotion,
+        ClearUpAndDown,
     }
 }

@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MettlerToledo;
-using MITEVEX.PaintScale.MettlerToledo.Settings;
+using MettlerToledoCommands = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 using MITEVEX.PaintScale.Properties;
 
 namespace MITEVEX.PaintScale.Commands
@@ -42,7 +42,7 @@ namespace MITEVEX.PaintScale.Commands
         {
 
             _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.ClearUpAndDown);
-            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplayMessage, "Place container");
+            _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplayText, "Place container");
             if (!ContainerWasPlaced())
             {
                 Cleanup();

@@ -11,6 +11,7 @@ using MITEVEX.PaintScale.Domain;
 using MITEVEX.PaintScale.Events;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MettlerToledo;
+using MettlerToledoCommands = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 using MITEVEX.PaintScale.Properties;
 
 namespace MITEVEX.PaintScale.Commands
@@ -52,7 +53,7 @@ namespace MITEVEX.PaintScale.Commands
 
             while (ingredientsLeftToPour)
             {
-                _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplayMessage, _currentIngredient.DisplayName);
+                _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.DisplayText, _currentIngredient.DisplayName);
                 // Example: a cumulative tare of 250.0 with 40.0 remaining presets 290.0, so a
                 // stable reading of 0 is later recorded as 40.0 poured.
                 var presetTareWeight = CommandPayload.CumulativeTareValue + _currentIngredient.RemainingAmountInGrams;
@@ -92,7 +93,7 @@ namespace MITEVEX.PaintScale.Commands
                     if (confirm == Confirm.Yes)
                     {
                         skippingCurrentIngredient = true;
-                        OnBatchEvent(new BatchEventArgs {EventType = BatchEventType.SkipIngredient, IngredientTargetAmountInGrams = _currentIngredient.TargetAmountInGrams, IngredientDisplayName = _currentIngredient.DisplayName, BatchId = CommandPayload.Batch.Id}); 
+                        OnBatchEvent(new BatchEventArgs {EventType = BatchEventType.IngredientSkipped, IngredientTargetAmountInGrams = _currentIngredient.TargetAmountInGrams, IngredientDisplayName = _currentIngredient.DisplayName, BatchId = CommandPayload.Batch.Id}); 
                     }
                 }
                 else
@@ -191,7 +192,7 @@ namespace MITEVEX.PaintScale.Commands
 
             // NoRecalcOrRetry raises nothing. Any other type is passed unchanged to BatchEvent
             // listeners.
-            if (recalcType != BatchEventType.NoRecalcOrRetry)
+            if (recalcType != BatchEventType.NoRecalc)
             {
                 OnBatchEvent(new BatchEventArgs { EventType = recalcType });
             }

@@ -50,7 +50,7 @@ namespace MITEVEX.PaintScale.Commands
 						{
 							PauseUntilUserConfirms();
 						}
-						_commandSender.HandleMettlerCommands(CommandType.Display, "Retrying...");
+						_commandSender.HandleMettlerCommands(CommandType.DisplayText, "Retrying...");
 					});
 		}
 		private static bool ForEveryThreeRetries(int retryCount)
@@ -63,7 +63,7 @@ namespace MITEVEX.PaintScale.Commands
 		/// </summary>
 		private void PauseUntilUserConfirms()
 		{
-			_commandSender.HandleMettlerCommands(CommandType.Display, "Unstable - Enter");
+			_commandSender.HandleMettlerCommands(CommandType.DisplayText, "Unstable - Enter");
 			_dispatcher.KeyPressed += OnKeyPressedReceived;
 			WaitForEnterKeyPress();
 			_dispatcher.KeyPressed -= OnKeyPressedReceived;

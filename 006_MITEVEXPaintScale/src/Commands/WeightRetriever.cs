@@ -47,7 +47,7 @@ namespace MITEVEX.PaintScale.Commands
 		{
 			_stableWeightCommandResponseHandle = new AutoResetEvent(false);
 			_stableWeightReceived = false;
-			_commandSender.HandleMettlerCommands(CommandType.Stable, "");
+			_commandSender.HandleMettlerCommands(CommandType.SendStableWeightValue, "");
 			_stableWeightCommandResponseHandle.WaitOne();
 			if (!_stableWeightReceived)
 			{

@@ -56,7 +56,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         }
         private void DisplayMenu()
         {
-            _commandSender.HandleMettlerCommands(CommandType.Display, _currentCustomerInfoMenuItem.DisplayName);
+            _commandSender.HandleMettlerCommands(CommandType.DisplayText, _currentCustomerInfoMenuItem.DisplayName);
         }
         /// <summary>
         /// Polls every 35 ms, and only the key handler clears the flag, so this returns only after

@@ -16,6 +16,7 @@ using MITEVEX.PaintScale.Domain.ExtensionMethods;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MenuItemsBuilder;
 using MITEVEX.PaintScale.MettlerToledo;
+using MettlerToledoCommands = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 using MITEVEX.PaintScale.Properties;
 using MITEVEX.PaintScale.WebAdapters;
 
@@ -305,7 +306,7 @@ public class MainDisplayHandler : IMainDisplayHandler
         }
 
         // Up and Down move through the list; any other short key press is ignored.
-        if (key is ScaleKeyPress.Down or ScaleKeyPress.Up)
+        if (key is ScaleKeyPress.DownArrow or ScaleKeyPress.UpArrow)
         {
             NavigateToNextMenuItem(key);
         }
@@ -330,7 +331,7 @@ public class MainDisplayHandler : IMainDisplayHandler
 
     private void NavigateToNextMenuItem(ScaleKeyPress key)
     {
-        if (key == ScaleKeyPress.Up )
+        if (key == ScaleKeyPress.UpArrow )
         {
             // Find compares with Equals and returns the first matching node; at either end
             // Previous or Next is null and the display stays where it is.
@@ -340,7 +341,7 @@ public class MainDisplayHandler : IMainDisplayHandler
                 DisplayMenu(next?.Value);
             }
         }
-        else if (key == ScaleKeyPress.Down )
+        else if (key == ScaleKeyPress.DownArrow )
         {
             if (MenuItems.Find(CurrentMenuItem)?.Next is not null)
             {

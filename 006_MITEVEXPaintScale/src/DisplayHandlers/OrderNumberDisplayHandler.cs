@@ -57,7 +57,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         }
         private void DisplayMenu()
         {
-            _commandSender.HandleMettlerCommands(CommandType.Display, _currentOrderNumberMenuItem.DisplayName);
+            _commandSender.HandleMettlerCommands(CommandType.DisplayText, _currentOrderNumberMenuItem.DisplayName);
         }
         /// <summary>
         /// Sleeps in 35 ms steps until the key handler clears the flag on Enter or Clear; no other

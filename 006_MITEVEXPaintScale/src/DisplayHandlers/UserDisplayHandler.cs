@@ -55,7 +55,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         }
         private void DisplayMenu()
         {
-            _commandSender.HandleMettlerCommands(CommandType.Display, _currentUserMenuItem.DisplayName);
+            _commandSender.HandleMettlerCommands(CommandType.DisplayText, _currentUserMenuItem.DisplayName);
         }
         /// <summary>
         /// The flag is set here and cleared only by Enter or Clear in the key handler; the thread

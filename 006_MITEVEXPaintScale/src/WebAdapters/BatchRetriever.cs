@@ -220,6 +220,6 @@ public class BatchRetriever : IBatchRetriever
     /// </summary>
     private static bool DataAvailableWithNoData(RetrieveResult result)
     {
-        return result.WebResult == WebResult.DataNotAvailable && string.IsNullOrWhiteSpace(result.Data);
+        return result.WebResult == WebResult.NoDataAvailable && string.IsNullOrWhiteSpace(result.Data);
     }
 }

@@ -66,7 +66,7 @@ namespace MITEVEX.PaintScale.UIClient.IPC
             pipeSecurity.SetAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes| 
                     PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadPermissions, AccessControlType.Allow));
 
-            return new NamedPipeServerStream(PipeName, PipeDirection.InOut, 5, PipeTransmissionMode.Message, PipeOptions.Asynchronous, BufferSize, BufferSize, pipeSecurity);
+            return NamedPipeServerStreamAcl.Create(PipeName, PipeDirection.InOut, 5, PipeTransmissionMode.Message, PipeOptions.Asynchronous, BufferSize, BufferSize, pipeSecurity);
 
         }
 
