@@ -15,8 +15,8 @@ using System.Text.Json.Nodes;
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
-app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Scale services listening on {string.Join(", ", app.Urls)}, data file {dataFile}"));
 var dataFile = app.Configuration["DataFile"] ?? Path.Combine(AppContext.BaseDirectory, "scale-services.json");
+app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Scale services listening on {string.Join(", ", app.Urls)}, data file {dataFile}"));
 var data = JsonNode.Parse(File.ReadAllText(dataFile))!.AsObject();
 var registered = new ConcurrentDictionary<string, bool>(
     (data["RegisteredTokens"]?.AsArray() ?? new JsonArray()).Select(t => new KeyValuePair<string, bool>((string)t!, true)));
