@@ -2,7 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using MITEVEX.PaintScale.Domain;
+using System.Collections.Concurrent;
+using System.IO.Ports;
 using MITEVEX.PaintScale.Mettler;
+using MITEVEX.PaintScale.Mettler.BackgroundWorker;
+using MITEVEX.PaintScale.Mettler.ScaleStrings;
 using MITEVEX.PaintScale.Tests.Support;
 using MITEVEX.PaintScale.UserInterface;
 using NUnit.Framework;
@@ -38,6 +42,25 @@ namespace MITEVEX.PaintScale.Tests.Mettler
                 Assert.That(new MettlerConnectionOpener().Open(silent.PortName).ScaleDeviceFound, Is.False);
                 Assert.That(silent.Received.Take(), Is.EqualTo("I4"));
             }
+        }
+
+        [Test]
+        public void WriteResponse_HandsOnAnExpectedReply_AndKeepsAnUnexpectedOneBack()
+        {
+            using var scale = new ScaleOnPseudoTerminal(line => line == "Z" ? "Z I" : line == "S" ? "S S     12.50 g" : null);
+            var port = new SerialPort(scale.PortName, 19200);
+            port.Open();
+            var device = new MettlerDevice(new BlockingCollection<Command>(1), new BlockingCollection<Response>(),
+                new BlockingCollection<KeyPress>(1), port);
+
+            var weight = device.WriteResponse(new Command(CommandType.SendStableWeightValue), new[] { ResponseType.StableWeightValueReceived });
+            var zero = device.WriteResponse(new Command(CommandType.ZeroScale), new[] { ResponseType.ZeroAccepted });
+
+            Assert.That(weight.Type, Is.EqualTo(ResponseType.StableWeightValueReceived));
+            Assert.That(weight.Params, Is.EqualTo(new[] { "12.50", "g" }));
+            Assert.That(zero.Type, Is.EqualTo(ResponseType.Unknown));
+            Assert.That(zero.Params, Is.Empty);
+            port.Close();
         }
 
         [Test]
