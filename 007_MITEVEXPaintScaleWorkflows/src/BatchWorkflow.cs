@@ -62,11 +62,13 @@ namespace MITEVEX.PaintScale.Workflows
         private bool CurrentIngredientIsLastIngredient => _currentIngredientPlace == _batch.Ingredients?.Count;
 
         /// <summary>
-        /// Opens the outer loop with BatchRequestedComplete; the loop runs until runtimeToken is
+        /// Initializes the device facade with the scale, as RegistrationWorkflow does, then opens
+        /// the outer loop with BatchRequestedComplete; the loop runs until runtimeToken is
         /// cancelled.
         /// </summary>
         public void Start(IScaleInterface scaleInterface, CancellationToken runtimeToken = default)
         {
+            _interfaceFacade.Initialize(scaleInterface);
             var request = new BatchRequestedComplete();
 
             SendBatchEventAndWaitForResponse(request, runtimeToken);
@@ -375,9 +377,10 @@ namespace MITEVEX.PaintScale.Workflows
             catch (NullReferenceException e)
             {
                 // Reached when no ingredient is current, such as an abort before the container is
-                // tared; the batch is not queued and the reply is mix-later.
+                // tared; the batch is not queued, the job ends and the reply is mix-later.
                 _logger.WriteLine("Error with CurrentIngredient");
                 _logger.LogError(e);
+                EndBatchPourJob();
                 return new MixLaterBatchEvent(abortCommand.BatchId);
             }
 
