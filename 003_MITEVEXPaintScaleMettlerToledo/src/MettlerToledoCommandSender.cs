@@ -47,15 +47,19 @@ namespace MITEVEX.PaintScale.MettlerToledo
             switch (comm)
             {
                 case MettlerToledoCommands.CommandType.DisplayWeight:
+                case MettlerToledoCommands.CommandType.ShowZeroCounter:
+                case MettlerToledoCommands.CommandType.ActualNetWeightDisplay:
                     _serialAdapter.Send("DW");
                     break;
                 case MettlerToledoCommands.CommandType.SendStableWeightValue:
                     _serialAdapter.Send("S");
                     break;
                 case MettlerToledoCommands.CommandType.SendWeightAndRepeat:
+                case MettlerToledoCommands.CommandType.StableWeightUpdates:
                     _serialAdapter.Send("SIR");
                     break;
                 case MettlerToledoCommands.CommandType.ZeroScale:
+                case MettlerToledoCommands.CommandType.ZeroSetAdvanced:
                     _serialAdapter.Send("Z");
                     break;
                 case MettlerToledoCommands.CommandType.ResetScale:
@@ -65,6 +69,8 @@ namespace MITEVEX.PaintScale.MettlerToledo
                     _serialAdapter.Send("K 3");
                     break;
                 case MettlerToledoCommands.CommandType.Tare:
+                case MettlerToledoCommands.CommandType.IssueTareCommand:
+                case MettlerToledoCommands.CommandType.RequestTareWeight:
                     _serialAdapter.Send("T");
                     break;
                 case MettlerToledoCommands.CommandType.RequestSerialNumber:
@@ -77,7 +83,16 @@ namespace MITEVEX.PaintScale.MettlerToledo
                     ClearDisplay();
                     break;
                 case MettlerToledoCommands.CommandType.DisplayText:
+                case MettlerToledoCommands.CommandType.BoxFlash:
                     DisplayText(value);
+                    break;
+                case MettlerToledoCommands.CommandType.SendMessageWithZ:
+                    DisplayText(value);
+                    _serialAdapter.Send("Z");
+                    break;
+                case MettlerToledoCommands.CommandType.ClearUpAndDown:
+                    ClearDisplay();
+                    DisplaySecondaryText("");
                     break;
                 case MettlerToledoCommands.CommandType.DisplaySecondaryText:
                     DisplaySecondaryText(value);
@@ -103,6 +118,12 @@ namespace MITEVEX.PaintScale.MettlerToledo
                 case MettlerToledoCommands.CommandType.ClearTareValue:
                     break;
                 case MettlerToledoCommands.CommandType.TareImmediately:
+                    break;
+                case MettlerToledoCommands.CommandType.Beep:
+                    break;
+                case MettlerToledoCommands.CommandType.TriggerMotion:
+                    break;
+                case MettlerToledoCommands.CommandType.EXIT:
                     break;
             }
         }

@@ -1,8 +1,8 @@
 /*
  * The program's start: fills the runtime options from the command line (HeadlessMode, NewMettler,
  * UseFakeSartorius, Instructions=<weights>), lets the installer's events run, creates the listeners
- * that nothing else resolves, boots the station and keeps the process alive while the workflows run
- * on their threads.
+ * that nothing else resolves and hands the main display to the retrievers that listen to it, boots
+ * the station and keeps the process alive while the workflows run on their threads.
  */
 namespace MITEVEX.PaintScale.Starter
 {
@@ -11,12 +11,18 @@ namespace MITEVEX.PaintScale.Starter
     using MITEVEX.PaintScale.Common;
     using MITEVEX.PaintScale.Interfaces;
     using MITEVEX.PaintScale.Ioc;
+    using StructureMap;
 
     public static class Program
     {
         public static void Main(string[] args)
         {
-            var container = IoC.Container;
+            Boot(IoC.Container, args);
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        public static void Boot(IContainer container, string[] args)
+        {
             var options = container.GetInstance<RuntimeOptions>();
             foreach (var arg in args)
             {
@@ -37,9 +43,12 @@ namespace MITEVEX.PaintScale.Starter
             container.GetInstance<DisplayHandlers.IOrderNumberDisplayHandler>();
             container.GetInstance<DisplayHandlers.ICustomerInfoDisplayHandler>();
             container.GetInstance<IRegistrationHandler>();
+            var mainDisplayHandler = container.GetInstance<IMainDisplayHandler>();
+            container.GetInstance<IUserRetriever>().RegisterEventHandler(mainDisplayHandler);
+            container.GetInstance<IOrderNumberRetriever>().RegisterEventHandler(mainDisplayHandler);
+            container.GetInstance<ICustomerInfoRetriever>().RegisterEventHandler(mainDisplayHandler);
 
             container.GetInstance<IApplicationStarter>().Start();
-            Thread.Sleep(Timeout.Infinite);
         }
     }
 }

@@ -4,7 +4,7 @@
  * what the program sends from its own state (the load on the pan, the zero point, the tare, the
  * key mode and the displayed texts), and prints what the scale's display shows. Standard input
  * takes `put <grams>` (the load), `key <n>` and `longkey <n>` (a short or long press of key n,
- * reported as K C n or K R n while the program has set key mode 3 or 4).
+ * reported as K C n or K R n).
  * Usage: ScaleSimulator <port, e.g. /tmp/ttyUSB7-scale> <serial number> <Panda|BBA242>
  */
 using System.Globalization;
@@ -56,9 +56,9 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "key":
             case "longkey":
-                var report = scale.Press(words[1], words[0] == "longkey");
-                Console.WriteLine(report == null ? $"key {words[1]}: not reported in key mode {scale.KeyMode}" : $">> {report}");
-                if (report != null) port.WriteLine(report);
+                var report = $"K {(words[0] == "longkey" ? "R" : "C")} {words[1]}";
+                Console.WriteLine(">> " + report);
+                port.WriteLine(report);
                 break;
         }
         scale.PrintDisplayIfChanged();
@@ -117,9 +117,6 @@ class Scale
             default: return "ES";
         }
     }
-
-    /// <summary>The report of a key press, or null when the key mode does not report keys.</summary>
-    public string Press(string key, bool longPress) => KeyMode >= 3 ? $"K {(longPress ? "R" : "C")} {key}" : null;
 
     public void PrintDisplayIfChanged()
     {

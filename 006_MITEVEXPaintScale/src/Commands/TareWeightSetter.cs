@@ -1,5 +1,5 @@
 /*
- * Sends a tare command to the scale and repeats it through the retry executor until the scale
+ * Sends a preset tare command to the scale and repeats it through the retry executor until the scale
  * reports success. The response handlers stay attached for the whole retry sequence. Each attempt
  * blocks until one of the two tare responses arrives.
  */
@@ -44,7 +44,7 @@ namespace MITEVEX.PaintScale.Commands
 		{
 			_commandResponseHandle = new AutoResetEvent(false);
 			_tareSucceeded = false;
-			_commandSender.HandleMettlerCommands(CommandType.Tare, weight);
+			_commandSender.HandleMettlerCommands(CommandType.PresetTareValue, weight);
             _commandResponseHandle.WaitOne();
             if (!_tareSucceeded)
             {

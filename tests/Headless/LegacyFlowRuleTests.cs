@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using MITEVEX.PaintScale.Commands;
+using MITEVEX.PaintScale.DisplayHandlers;
+using MITEVEX.PaintScale.Domain;
+using MITEVEX.PaintScale.Events;
+using MITEVEX.PaintScale.Interfaces;
+using MITEVEX.PaintScale.MenuItemsBuilder;
+using MITEVEX.PaintScale.MettlerToledo;
+using MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
+using MITEVEX.PaintScale.WebAdapters;
+using NSubstitute;
+using NUnit.Framework;
+using CommandType = MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands.CommandType;
+using ScaleKeyPress = MITEVEX.PaintScale.Interfaces.ScaleKeyPress;
+
+namespace MITEVEX.PaintScale.Tests.Headless
+{
+    public class LegacyFlowRuleTests
+    {
+        [TestCase(100, 102, 1, false, BatchEventType.Overpour)]
+        [TestCase(100, 100.5, 1, false, BatchEventType.NoRecalc)]
+        [TestCase(0, 3, 2, false, BatchEventType.Overpour)]
+        [TestCase(100, 95, 1, false, BatchEventType.Underpour)]
+        [TestCase(100, 95, 2, false, BatchEventType.NoRecalc)]
+        [TestCase(100, 95, 1, true, BatchEventType.NoRecalc)]
+        [TestCase(100, 99.5, 1, false, BatchEventType.NoRecalc)]
+        public void RecalcHandler_ToleranceAndFirstIngredientRules(decimal target, decimal poured, int order, bool recorded, BatchEventType expected)
+        {
+            Assert.That(new RecalcHandler(new IngredientAmountRectifier()).CheckForRecalc(target, poured, order, recorded), Is.EqualTo(expected));
+        }
+
+        [Test]
+        public void KeyCodes_GiveEachWaitDistinctKeys()
+        {
+            ScaleKeyPress Key(int code) => ((MettlerToledoKeyPress)MettlerToledoResponse.FromString($"K C {code}")).Key;
+
+            Assert.That(new[] { Key(2), Key(1), Key(4) }, Is.EqualTo(new[] { ScaleKeyPress.UpArrow, ScaleKeyPress.DownArrow, ScaleKeyPress.Select }));
+            Assert.That(new[] { Key(1), Key(2), Key(4), Key(5) }, Is.EqualTo(new[] { ScaleKeyPress.Next, ScaleKeyPress.Previous, ScaleKeyPress.Enter, ScaleKeyPress.Clear }));
+            Assert.That(new[] { Key(4), Key(5) }, Is.EqualTo(new[] { ScaleKeyPress.Yes, ScaleKeyPress.No }));
+            Assert.That(new[] { Key(4), Key(5) }, Is.EqualTo(new[] { ScaleKeyPress.ConfirmRecalc, ScaleKeyPress.CancelRecalc }));
+            Assert.That(new[] { Key(4), Key(7), Key(5) }, Is.EqualTo(new[] { ScaleKeyPress.F5, ScaleKeyPress.Tare, ScaleKeyPress.Abort }));
+            Assert.That(new[] { Key(4), Key(3) }, Is.EqualTo(new[] { ScaleKeyPress.Select, ScaleKeyPress.MainDisplayMenu }));
+            Assert.That(new[] { Key(5), Key(3), Key(4) }, Is.EqualTo(new[] { ScaleKeyPress.Escape, ScaleKeyPress.Print, ScaleKeyPress.Continue }));
+        }
+
+        private static (MettlerToledoResponseDispatcher, IApplicationCache, ILogger) Dispatcher()
+        {
+            var cache = Substitute.For<IApplicationCache>();
+            var logger = Substitute.For<ILogger>();
+            return (new MettlerToledoResponseDispatcher(cache, logger), cache, logger);
+        }
+
+        [Test]
+        public void Dispatcher_InManualModeOnlyEscapeAndTareReleasesGetThrough()
+        {
+            var (dispatcher, cache, _) = Dispatcher();
+            cache.ManualMode.Returns(true);
+            var heard = new List<string>();
+            dispatcher.ManualModeEscapePressed += () => heard.Add("escape");
+            dispatcher.ManualModeTarePresed += () => heard.Add("tare");
+            dispatcher.KeyPressed += (_, key) => heard.Add("key " + key);
+            dispatcher.StableWeightReceived += (_, weight) => heard.Add("weight " + weight);
+
+            foreach (var reply in new[] { "S S 12.00 g", "K R 5", "K C 4", "K C 5", "Z I", "K C 8" }) dispatcher.Dispatch(null, reply);
+
+            Assert.That(heard, Is.EqualTo(new[] { "escape", "tare" }));
+        }
+
+        [Test]
+        public void Dispatcher_RejectedCommandsThrowAndAreLogged_OthersBecomeEvents()
+        {
+            var (dispatcher, _, logger) = Dispatcher();
+            foreach (var reply in new[] { "Z I", "D I", "K L", "T I", "TA L" })
+            {
+                Assert.Throws<ScaleResponseException>(() => dispatcher.Dispatch(null, reply), reply);
+            }
+            logger.Received(5).LogError(Arg.Any<Exception>());
+
+            string tare = null;
+            var unstable = 0;
+            dispatcher.TareWeightReceived += (_, weight) => tare = weight;
+            dispatcher.UnstableScaleReceived += () => unstable++;
+            dispatcher.Dispatch(null, "T S 300.50 g");
+            dispatcher.Dispatch(null, "S D 12.00 g");
+            dispatcher.Dispatch(null, "S +");
+            Assert.That(tare, Is.EqualTo("300.5"));
+            Assert.That(unstable, Is.EqualTo(2));
+        }
+
+        [TestCase("Panda 6kg", ScaleModel.Panda, 12, true)]
+        [TestCase("BBA242", ScaleModel.IND320, 25, true)]
+        [TestCase("XS204", ScaleModel.Unknown, 0, false)]
+        public void SerialProbe_ModelRules(string model, ScaleModel expected, int displayLength, bool connected)
+        {
+            using var scale = new Support.ScaleOnPseudoTerminal(Support.ScaleOnPseudoTerminal.Mettler("B123456789", model));
+            var cache = Substitute.For<IApplicationCache>();
+            cache.SerialNumber.Returns(call => "B123456789");
+            cache.ComPort.Returns(scale.PortName);
+            var probe = new MettlerToledoSerialProbe(new Support.PseudoTerminalPort(scale.PortName), cache, Substitute.For<ILogger>());
+            var raised = false;
+            probe.ScaleConnected += () => raised = true;
+
+            probe.SetScaleModelAndSerialNumber(0, 1);
+
+            cache.Received().SerialNumber = "B123456789";
+            cache.Received().ScaleModel = expected;
+            if (displayLength > 0) cache.Received().MaxSecondaryDisplayLength = displayLength;
+            else cache.DidNotReceiveWithAnyArgs().MaxSecondaryDisplayLength = default;
+            cache.ScaleModel.Returns(expected);
+            Assert.That(raised, Is.EqualTo(connected));
+            probe.SerialPort.Close();
+        }
+
+        [Test]
+        public void CommandPayload_WalksPastExcludedIngredients()
+        {
+            var ingredients = Enumerable.Range(1, 4).Select(i => new Ingredient { DisplayName = "I" + i }).ToList();
+            var payload = new CommandPayload(new Batch { Ingredients = ingredients });
+
+            Assert.That(payload.GetNextIngredient(), Is.SameAs(ingredients[0]));
+            Assert.That(payload.GetNextIngredient(), Is.SameAs(ingredients[1]));
+            payload.ResetForRecalc(ingredients[0], ingredients[2]);
+            Assert.That(payload.GetNextIngredient(), Is.SameAs(ingredients[1]));
+            Assert.That(payload.GetNextIngredient(), Is.SameAs(ingredients[3]));
+            Assert.That(payload.GetNextIngredient(), Is.Null);
+        }
+
+        /// <summary>A pour step on a scale whose replies come back through the dispatcher, as the serial adapter hands them on.</summary>
+        private class PourBench
+        {
+            public readonly MettlerToledoResponseDispatcher Dispatcher;
+            public readonly IScaleCommandSender Sender = Substitute.For<IScaleCommandSender>();
+            public readonly List<BatchEventArgs> Events = new List<BatchEventArgs>();
+            public readonly Ingredient Ingredient = new Ingredient { DisplayName = "Red", TargetAmountInGrams = 40, SortOrder = 2 };
+            public readonly CommandPayload Payload;
+            private readonly Queue<string> _weights;
+
+            public PourBench(params string[] weights)
+            {
+                _weights = new Queue<string>(weights);
+                var logger = Substitute.For<ILogger>();
+                Dispatcher = new MettlerToledoResponseDispatcher(Substitute.For<IApplicationCache>(), logger);
+                Sender.When(s => s.HandleMettlerCommands(CommandType.SendStableWeightValue, Arg.Any<string>()))
+                    .Do(_ => Task.Run(() => Dispatcher.Dispatch(null, "S S " + _weights.Dequeue() + " g")));
+                Sender.When(s => s.HandleMettlerCommands(CommandType.PresetTareValue, Arg.Any<string>()))
+                    .Do(call => Task.Run(() => Dispatcher.Dispatch(null, "TA A " + call.ArgAt<string>(1) + " g")));
+                var retry = new RetryExecutor(Sender, Dispatcher);
+                Command = new PourIngredientCommand(Sender, Dispatcher, logger, new RecalcHandler(new IngredientAmountRectifier()),
+                    new ConfirmationManager(Sender, Dispatcher), new WeightRetriever(Sender, Dispatcher, retry), new TareWeightSetter(Sender, Dispatcher, retry));
+                Command.BatchEvent += (_, e) => Events.Add(e);
+                Payload = new CommandPayload(new Batch { Id = 7, Ingredients = new List<Ingredient> { Ingredient } }) { CumulativeTareValue = 300 };
+            }
+
+            public PourIngredientCommand Command { get; }
+
+            public Task Run() => Task.Run(() => Command.Execute(Payload));
+
+            /// <summary>Presses a key once the scale shows the text.</summary>
+            public void PressWhenShown(string text, int code)
+            {
+                Assert.That(SpinWait.SpinUntil(() => Sender.ReceivedCalls().Any(c => c.GetArguments().Contains(text)), 5000), Is.True, text);
+                Sender.ClearReceivedCalls();
+                Thread.Sleep(100);
+                Dispatcher.Dispatch(null, "K C " + code);
+            }
+        }
+
+        [Test]
+        public void PourIngredient_NothingPoured_AsksToSkip_YesSkipsNoPoursAgain()
+        {
+            var bench = new PourBench("-40.00", "-10.00");
+            var pouring = bench.Run();
+            bench.PressWhenShown("Red", 7);
+            bench.PressWhenShown(Properties.Resources.ContinueMessage, 5);
+            bench.PressWhenShown("Red", 7);
+            Assert.That(pouring.Wait(5000), Is.True);
+            Assert.That(bench.Ingredient.ActualAmountInGrams, Is.EqualTo(30m));
+            Assert.That(bench.Events, Is.Empty);
+
+            bench = new PourBench("-40.00");
+            pouring = bench.Run();
+            bench.PressWhenShown("Red", 7);
+            bench.PressWhenShown(Properties.Resources.ContinueMessage, 4);
+            Assert.That(pouring.Wait(5000), Is.True);
+            Assert.That(bench.Events.Single().EventType, Is.EqualTo(BatchEventType.IngredientSkipped));
+        }
+
+        [Test]
+        public void PourIngredient_AbortIsAskedFor_NoCarriesOnYesAborts()
+        {
+            var bench = new PourBench("0.00", "-2.00");
+            var pouring = bench.Run();
+            bench.PressWhenShown("Red", 5);
+            bench.PressWhenShown(Properties.Resources.AbortMessage, 5);
+            bench.PressWhenShown("Red", 5);
+            bench.PressWhenShown(Properties.Resources.AbortMessage, 4);
+            Assert.That(pouring.Wait(5000), Is.True);
+            Assert.That(bench.Events.Single().EventType, Is.EqualTo(BatchEventType.Abort));
+            Assert.That(bench.Ingredient.ActualAmountInGrams, Is.EqualTo(40m));
+        }
+    
+        [Test]
+        public void MainDisplay_NavigatesTheMenu_SelectsABatch_SleepsAndWakes()
+        {
+            var cache = Substitute.For<IApplicationCache>();
+            cache.SleepTimeout.Returns(TimeSpan.FromMinutes(1));
+            var dispatcher = new MettlerToledoResponseDispatcher(cache, Substitute.For<ILogger>());
+            var sender = Substitute.For<IScaleCommandSender>();
+            var retriever = Substitute.For<IBatchRetriever>();
+            var builder = Substitute.For<IMainMenuItemsBuilder>();
+            var display = new MainDisplayHandler(dispatcher, sender, retriever, new ScaleSleepTimer(dispatcher, cache), builder,
+                Substitute.For<IManualModeHandler>(), Substitute.For<ILogger>(), cache);
+            Batch selected = null;
+            display.BatchSelected += (_, batch) => selected = batch;
+            var first = new Batch { Id = 1, DisplayName = "Batch 1" };
+            var second = new Batch { Id = 2, DisplayName = "Batch 2" };
+            var menu = new LinkedList<IMenuItem>(new IMenuItem[] { new RefreshBatch(), new ManualMode(), first, second, new ManualMode(), new RefreshBatch() });
+            bool Shown(string text) => SpinWait.SpinUntil(() => sender.ReceivedCalls().Any(c => c.GetArguments().Contains(text)), 3000);
+
+            var showing = Task.Run(() => builder.MenuItemsAvailable += Raise.Event<EventHandler<LinkedList<IMenuItem>>>(builder, menu));
+            Assert.That(Shown("Batch 1"), Is.True);
+            dispatcher.Dispatch(null, "K C 1");
+            Assert.That(Shown("Batch 2"), Is.True);
+            dispatcher.Dispatch(null, "K C 1");
+            Assert.That(Shown(Properties.Resources.ManualMode), Is.True);
+            sender.ClearReceivedCalls();
+            dispatcher.Dispatch(null, "K C 2");
+            dispatcher.Dispatch(null, "K C 2");
+            Assert.That(Shown("Batch 1"), Is.True);
+            dispatcher.Dispatch(null, "K C 4");
+            Assert.That(SpinWait.SpinUntil(() => selected != null, 3000), Is.True);
+            Assert.That(selected, Is.SameAs(first));
+            display.SignalCommandFinishedProcessing();
+            Assert.That(showing.Wait(5000), Is.True);
+            retriever.Received(1).GetBatchesForUserEvent("");
+
+            sender.ClearReceivedCalls();
+            cache.SleepTimeout.Returns(TimeSpan.FromMilliseconds(300));
+            showing = Task.Run(() => builder.MenuItemsAvailable += Raise.Event<EventHandler<LinkedList<IMenuItem>>>(builder, menu));
+            Assert.That(Shown(Properties.Resources.SingleUserSleepingIndicator), Is.True, "asleep after the timeout");
+            dispatcher.Dispatch(null, "K C 4");
+            Assert.That(showing.Wait(1500), Is.False, "only Clear or Print wakes the scale");
+            dispatcher.Dispatch(null, "K C 5");
+            Assert.That(showing.Wait(5000), Is.True);
+            retriever.Received(2).GetBatchesForUserEvent("");
+        }
+    }
+}
