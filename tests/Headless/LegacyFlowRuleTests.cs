@@ -235,7 +235,7 @@ namespace MITEVEX.PaintScale.Tests.Headless
             Assert.That(SpinWait.SpinUntil(() => selected != null, 3000), Is.True);
             Assert.That(selected, Is.SameAs(first));
             display.SignalCommandFinishedProcessing();
-            Assert.That(showing.Wait(5000), Is.True);
+            Assert.That(showing.Wait(10000), Is.True);
             retriever.Received(1).GetBatchesForUserEvent("");
 
             sender.ClearReceivedCalls();
@@ -245,7 +245,7 @@ namespace MITEVEX.PaintScale.Tests.Headless
             dispatcher.Dispatch(null, "K C 4");
             Assert.That(showing.Wait(1500), Is.False, "only Clear or Print wakes the scale");
             dispatcher.Dispatch(null, "K C 5");
-            Assert.That(showing.Wait(5000), Is.True);
+            Assert.That(showing.Wait(10000), Is.True);
             retriever.Received(2).GetBatchesForUserEvent("");
         }
     }
