@@ -6,7 +6,6 @@
  */
 namespace MITEVEX.PaintScale.Starter
 {
-    using System;
     using System.Threading;
     using MITEVEX.PaintScale.Common;
     using MITEVEX.PaintScale.Interfaces;

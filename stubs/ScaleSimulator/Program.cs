@@ -1,8 +1,8 @@
 /*
  * Stand-in for a Mettler Toledo bench scale (a Panda terminal or a BBA242) speaking MT-SICS on a
  * serial line. It opens the scale's end of a pseudo-terminal pair with System.IO.Ports, answers
- * what the program sends from its own state (the load on the pan, the zero point, the tare, the
- * key mode and the displayed texts), and prints what the scale's display shows. Standard input
+ * what the program sends from its own state (the load on the pan, the zero point, the tare and
+ * the displayed texts), and prints what the scale's display shows. Standard input
  * takes `put <grams>` (the load), `key <n>` and `longkey <n>` (a short or long press of key n,
  * reported as K C n or K R n).
  * Usage: ScaleSimulator <port, e.g. /tmp/ttyUSB7-scale> <serial number> <Panda|BBA242>
@@ -83,7 +83,6 @@ class Scale
     }
 
     public decimal Load { get; set; }
-    public int KeyMode { get; private set; } = 1;
     private decimal Net => Load - _zero - _tare;
     private static string Grams(decimal value) => value.ToString("0.00", CultureInfo.InvariantCulture).PadLeft(10) + " g";
 
@@ -97,7 +96,7 @@ class Scale
             case "I4": return $"I4 A \"{_serialNumber}\"";
             case "I2": return $"I2 A \"{_model}\"";
             case "@":
-                _tare = 0; _text = null; _secondary = ""; KeyMode = 1;
+                _tare = 0; _text = null; _secondary = "";
                 return $"I4 A \"{_serialNumber}\"";
             case "Z": _zero = Load; _tare = 0; return "Z A";
             case "S": return "S S " + Grams(Net);
@@ -111,9 +110,7 @@ class Scale
             case "D2": _secondary = text; return "D2 A";
             case "DW": _text = null; return "DW A";
             case "K":
-                if (!int.TryParse(argument, out var mode) || mode < 1 || mode > 4) return "K L";
-                KeyMode = mode;
-                return "K A";
+                return int.TryParse(argument, out var mode) && mode >= 1 && mode <= 4 ? "K A" : "K L";
             default: return "ES";
         }
     }
