@@ -62,13 +62,11 @@ namespace MITEVEX.PaintScale.Workflows
         private bool CurrentIngredientIsLastIngredient => _currentIngredientPlace == _batch.Ingredients?.Count;
 
         /// <summary>
-        /// Initializes the device facade with the scale, as RegistrationWorkflow does, then opens
-        /// the outer loop with BatchRequestedComplete; the loop runs until runtimeToken is
+        /// Opens the outer loop with BatchRequestedComplete; the loop runs until runtimeToken is
         /// cancelled.
         /// </summary>
         public void Start(IScaleInterface scaleInterface, CancellationToken runtimeToken = default)
         {
-            _interfaceFacade.Initialize(scaleInterface);
             var request = new BatchRequestedComplete();
 
             SendBatchEventAndWaitForResponse(request, runtimeToken);

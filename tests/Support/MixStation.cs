@@ -23,7 +23,7 @@ namespace MITEVEX.PaintScale.Tests.Support
 {
     /// <summary>
     /// Single batch mode as the container joins it: Workflows.BatchWorkflow with a WorkflowDevice
-    /// over UiNamedPipeDevice (whose named pipe is a substituted IUiNamedPipeServer), BatchClient
+    /// initialized with the scale over UiNamedPipeDevice (whose named pipe is a substituted IUiNamedPipeServer), BatchClient
     /// and CompletedBatchesQueue talking to a service on 127.0.0.1, and the given scale.
     /// </summary>
     public sealed class MixStation : IDisposable
@@ -60,7 +60,10 @@ namespace MITEVEX.PaintScale.Tests.Support
             var batchClient = new BatchClient(new DataRetriever(new HttpClient(), logger, Cache, tokenBuilder), json);
             var recorder = new BatchActualsRecorder(new WebRequestExecutor(Cache, new WebRequestBuilder(), tokenBuilder, logger), json, Printer, logger);
             Queue = new CompletedBatchesQueue(recorder, new FailedActualsLogger(json, Files), new BatchValidator());
-            Workflow = new PaintScale.Workflows.BatchWorkflow(batchClient, new WorkflowDevice(Ui), logger, Queue);
+            // One device, initialized once with the scale, as RegistrationWorkflow leaves it.
+            var device = new WorkflowDevice(Ui);
+            device.Initialize(scale);
+            Workflow = new PaintScale.Workflows.BatchWorkflow(batchClient, device, logger, Queue);
         }
 
         public HttpService Service { get; }
