@@ -125,7 +125,10 @@ namespace Squirrel
             File.Delete(UninstallerEntry());
         }
 
-        /// <summary>Starts the program from the newest app-version folder, with the same arguments, and ends this process.</summary>
+        /// <summary>
+        /// Starts the program from the newest app-version folder, with the same arguments but the
+        /// installer event's (--squirrel-firstrun, or --squirrel-&lt;event&gt; and its version), and ends this process.
+        /// </summary>
         public static void RestartApp()
         {
             var current = Environment.ProcessPath;
@@ -133,9 +136,15 @@ namespace Squirrel
             var newest = (appDirectory.Parent == null ? null : NewestAppFolder(appDirectory.Parent.FullName)?.Path) ?? appDirectory.FullName;
 
             var startInfo = new ProcessStartInfo(Path.Combine(newest, Path.GetFileName(current))) { UseShellExecute = false };
-            foreach (var argument in Environment.GetCommandLineArgs().Skip(1))
+            var arguments = Environment.GetCommandLineArgs();
+            for (var i = 1; i < arguments.Length; i++)
             {
-                startInfo.ArgumentList.Add(argument);
+                if (arguments[i].StartsWith("--squirrel-"))
+                {
+                    if (arguments[i] != "--squirrel-firstrun") i++;
+                    continue;
+                }
+                startInfo.ArgumentList.Add(arguments[i]);
             }
             if (Path.GetFileNameWithoutExtension(current) == "dotnet")
             {

@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Threading;
 using System.Threading.Tasks;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.Tests.Support;
@@ -109,6 +111,39 @@ namespace MITEVEX.PaintScale.Tests.Updater
 
             logger.Received(1).LogError(failure);
             restarter.DidNotReceive().Restart();
+        }
+
+        [Test]
+        public void UpdatedEvent_RunsItsStepOnce_ThenTheProgramStartsAsUsual()
+        {
+            var testFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+            var build = Path.Combine(testFolder.Parent.Parent.Parent.Parent.FullName, "app", "bin", testFolder.Parent.Name, testFolder.Name);
+            var app = Path.Combine(_folder, "ScaleClient", "app-1.0.0");
+            foreach (var file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
+            {
+                if (Path.GetRelativePath(build, file).StartsWith("logs")) continue;
+                var copy = Path.Combine(app, Path.GetRelativePath(build, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            File.SetUnixFileMode(Path.Combine(app, "MITEVEX.PaintScale"), (UnixFileMode)0b111_101_101);
+            var log = Path.Combine(app, "logs", "scale.log");
+            string Log() => File.Exists(log) ? File.ReadAllText(log) : "";
+            int Count(string text) => Log().Split(text).Length - 1;
+
+            Process.Start(new ProcessStartInfo(Path.Combine(app, "MITEVEX.PaintScale"), "--squirrel-updated 1.0.0") { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                SpinWait.SpinUntil(() => Log().Contains("Booting in") || Count("Stopping the other") > 1, 30000);
+                Thread.Sleep(2000);
+                Assert.That(Count("Stopping the other running Headless Scale Client processes"), Is.EqualTo(1));
+                Assert.That(Count("Booting in Single Batch mode"), Is.EqualTo(1));
+            }
+            finally
+            {
+                foreach (var program in Process.GetProcessesByName("MITEVEX.PaintScale"))
+                    if (program.MainModule?.FileName.StartsWith(app) == true) program.Kill();
+            }
         }
 
         [Test]
