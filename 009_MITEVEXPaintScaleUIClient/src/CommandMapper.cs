@@ -40,9 +40,7 @@ namespace MITEVEX.PaintScale.UIClient
 
                 case "CloseBatchCommand":
                 {
-                    // Aborted is passed through as it stands, without the ToString-and-parse step
-                    // the other flags get.
-                    var aborted = message.Payload.Aborted;
+                    var aborted = bool.Parse(message.Payload.Aborted.ToString());
                     return new CloseBatchCommand(aborted);
                 }
 

@@ -75,6 +75,7 @@ namespace MITEVEX.PaintScale.Tests.UIClient
             Assert.That(Map("{'type':'OverpourCommand','payload':{'BatchId':7,'ShouldRecalculate':'True'}}"), Is.InstanceOf<OverpourCommand>().With.Property("ShouldRecalculate").True);
             Assert.That(Map("{'type':'AbortBatchCommand','payload':{'BatchId':7,'ShouldAbort':true}}"), Is.InstanceOf<AbortBatchCommand>().With.Property("ShouldAbort").True);
             Assert.That(Map("{'type':'SkipCommand','payload':{'BatchId':7,'ShouldSkip':false}}"), Is.InstanceOf<SkipCommand>().With.Property("ShouldSkip").False);
+            Assert.That(Map("{'type':'CloseBatchCommand','payload':{'Aborted':true}}"), Is.InstanceOf<CloseBatchCommand>().With.Property("Aborted").True);
             Assert.That(Map("{'type':'CheckRegistrationCompletedCommand'}"), Is.InstanceOf<CheckRegistrationCompletedCommand>());
             Assert.That(Map("{'type':'GetScaleStatusCommand'}"), Is.InstanceOf<GetScaleStatusCommand>());
             Assert.That(Map("{'type':'selectbatchcommand','payload':{'BatchId':1}}"), Is.InstanceOf<DoNothingCommand>());
