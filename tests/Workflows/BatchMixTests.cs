@@ -50,6 +50,13 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             return scale;
         }
 
+        /// <summary>Presses tare on the desktop UI and takes the next event, which must be of the given type.</summary>
+        private static JObject Tare(MixStation station, string next)
+        {
+            station.Send("TareWeightCommand", new { BatchId = 7 });
+            return station.Next(next);
+        }
+
         private static MixStation Mixing(IScaleInterface scale, params decimal[] targets)
         {
             var station = new MixStation(scale, id => MixStation.BatchJson(id, targets)).Start();
@@ -67,20 +74,16 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             using (var station = Mixing(scale, 50, 20, 30))
             {
                 station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("OverpourEvent");
+                Tare(station, "PourIngredientEvent");
+                Tare(station, "OverpourEvent");
 
                 station.Send("OverpourCommand", new { BatchId = 7, ShouldRecalculate = true });
 
                 Assert.That(station.Next("PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(1));
                 scale.Received(1).SetIngredientWeight(5m);
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                Assert.That(station.Next("PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(3));
+                Assert.That(Tare(station, "PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(3));
                 scale.Received(1).SetIngredientWeight(33m);
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("BatchClosedEvent");
+                Tare(station, "BatchClosedEvent");
                 Assert.That(MixStation.Actuals(station.Posted.Take()), Is.EqualTo(new[] { 55m, 22m, 33m }));
             }
 
@@ -88,10 +91,8 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             using (var station = Mixing(scale, 50, 20, 30))
             {
                 station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("OverpourEvent");
+                Tare(station, "PourIngredientEvent");
+                Tare(station, "OverpourEvent");
 
                 station.Send("OverpourCommand", new { BatchId = 7, ShouldRecalculate = false });
 
@@ -107,16 +108,14 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             using (var station = Mixing(scale, 40, 20))
             {
                 station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("UnderpourEvent");
+                Tare(station, "UnderpourEvent");
 
                 station.Send("UnderpourCommand", new { BatchId = 7, ShouldRecalculate = true, ShouldAdvance = false });
 
                 Assert.That(station.Next("PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(2));
                 scale.Received(1).SetIngredientWeight(15m);
 
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("UnderpourEvent");
+                Tare(station, "UnderpourEvent");
                 station.Send("UnderpourCommand", new { BatchId = 7, ShouldRecalculate = true, ShouldAdvance = false });
 
                 Assert.Throws<AggregateException>(() => station.Running.Wait(10000));
@@ -128,16 +127,13 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             using (var station = Mixing(scale, 40, 20, 10))
             {
                 station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("PourIngredientEvent");
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                station.Next("UnderpourEvent");
+                Tare(station, "PourIngredientEvent");
+                Tare(station, "UnderpourEvent");
 
                 station.Send("UnderpourCommand", new { BatchId = 7, ShouldRecalculate = false, ShouldAdvance = false });
                 Assert.That(station.Next("PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(2));
                 scale.Received(1).SetIngredientWeight(5m);
-                station.Send("TareWeightCommand", new { BatchId = 7 });
-                Assert.That(station.Next("PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(3));
+                Assert.That(Tare(station, "PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(3));
             }
         }
 
@@ -147,8 +143,7 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             var scale = Scale(300, -40, 3);
             using var station = Mixing(scale, 40, 20);
             station.Next("PourIngredientEvent");
-            station.Send("TareWeightCommand", new { BatchId = 7 });
-            station.Next("SkipIngredientEvent");
+            Tare(station, "SkipIngredientEvent");
             station.Send("SkipCommand", new { BatchId = 7, ShouldSkip = true });
             Assert.That(station.Next("PourIngredientEvent")["CurrentIngredientIndex"].Value<int>(), Is.EqualTo(2));
 
