@@ -19,10 +19,10 @@ namespace MITEVEX.PaintScale.Tests.Headless
     public class HeadlessFlowTests
     {
         /// <summary>A container built by the program's own registrations, with the serial port on the pseudo-terminal.</summary>
-        private static IContainer Container(string port)
+        private static IContainer Container(PseudoTerminalPort port)
         {
             var container = (IContainer)typeof(IoC).GetMethod("DefaultContainer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            container.Configure(x => x.For<ISerialPort>().Use(new PseudoTerminalPort(port)));
+            container.Configure(x => x.For<ISerialPort>().Use(port));
             return container;
         }
 
@@ -47,7 +47,8 @@ namespace MITEVEX.PaintScale.Tests.Headless
             Environment.SetEnvironmentVariable("MOSAIC_SCALE_AUTO_UPDATE_URL", "http://localhost/releases");
             using var scale = new SimulatedScale("B123456789", "BBA242");
 
-            Program.Boot(Container(scale.PortName), new[] { "HeadlessMode" });
+            var port = new PseudoTerminalPort(scale.PortName);
+            Program.Boot(Container(port), new[] { "HeadlessMode" });
 
             scale.WaitFor("<< @");
             Assert.That(service.Requests.Take(), Does.StartWith("GET /api/scaleservices/checkin"));
@@ -77,6 +78,9 @@ namespace MITEVEX.PaintScale.Tests.Headless
             scale.Type("longkey 5");
             scale.WaitFor("<< Z");
             Assert.That(SpinWait.SpinUntil(() => service.Requests.Any(r => r.StartsWith("DELETE /api/scaleservices/unregister")), 10000), Is.True, "unregistered at the service");
+            // The scale goes away under the open port only once the program has stopped reading it.
+            port.StopReading();
+            Thread.Sleep(1000);
         }
     }
 }

@@ -220,9 +220,13 @@ namespace MITEVEX.PaintScale.Tests.Headless
             var second = new Batch { Id = 2, DisplayName = "Batch 2" };
             var menu = new LinkedList<IMenuItem>(new IMenuItem[] { new RefreshBatch(), new ManualMode(), first, second, new ManualMode(), new RefreshBatch() });
             bool Shown(string text) => SpinWait.SpinUntil(() => sender.ReceivedCalls().Any(c => c.GetArguments().Contains(text)), 3000);
+            // The lookup runs on a task of its own after the menu loop has moved on.
+            bool Fetched(int times) => SpinWait.SpinUntil(() => retriever.ReceivedCalls().Count(c => c.GetArguments().SequenceEqual(new[] { "" })) == times, 3000);
 
             var showing = Task.Run(() => builder.MenuItemsAvailable += Raise.Event<EventHandler<LinkedList<IMenuItem>>>(builder, menu));
             Assert.That(Shown("Batch 1"), Is.True);
+            // The menu listens to the keys only once it has said it is ready, just after showing the first item.
+            Assert.That(SpinWait.SpinUntil(() => cache.ReceivedCalls().Any(c => c.GetArguments().SequenceEqual(new object[] { "mainDisplay", true })), 3000), Is.True);
             dispatcher.Dispatch(null, "K C 1");
             Assert.That(Shown("Batch 2"), Is.True);
             dispatcher.Dispatch(null, "K C 1");
@@ -236,16 +240,20 @@ namespace MITEVEX.PaintScale.Tests.Headless
             Assert.That(selected, Is.SameAs(first));
             display.SignalCommandFinishedProcessing();
             Assert.That(showing.Wait(10000), Is.True);
+            Assert.That(Fetched(1), Is.True);
             retriever.Received(1).GetBatchesForUserEvent("");
 
             sender.ClearReceivedCalls();
             cache.SleepTimeout.Returns(TimeSpan.FromMilliseconds(300));
             showing = Task.Run(() => builder.MenuItemsAvailable += Raise.Event<EventHandler<LinkedList<IMenuItem>>>(builder, menu));
             Assert.That(Shown(Properties.Resources.SingleUserSleepingIndicator), Is.True, "asleep after the timeout");
+            // The sleep text is shown just before the menu lets go of its keys.
+            Thread.Sleep(500);
             dispatcher.Dispatch(null, "K C 4");
             Assert.That(showing.Wait(1500), Is.False, "only Clear or Print wakes the scale");
             dispatcher.Dispatch(null, "K C 5");
             Assert.That(showing.Wait(10000), Is.True);
+            Assert.That(Fetched(2), Is.True);
             retriever.Received(2).GetBatchesForUserEvent("");
         }
     }

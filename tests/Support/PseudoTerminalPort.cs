@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO.Ports;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MettlerToledo;
 
@@ -9,6 +10,24 @@ namespace MITEVEX.PaintScale.Tests.Support
     {
         private readonly string _path;
         public PseudoTerminalPort(string path) => _path = path;
+        private SerialDataReceivedEventHandler _readers;
+
         IEnumerable<string> ISerialPort.GetSerialPortNames() => new[] { _path };
+
+        event SerialDataReceivedEventHandler ISerialPort.DataReceived
+        {
+            add { DataReceived += value; _readers += value; }
+            remove { DataReceived -= value; _readers -= value; }
+        }
+
+        /// <summary>
+        /// Hands no more data to the program's readers. A port whose other end hangs up fails the
+        /// read a reader is waiting on, and the program's reader does not catch that.
+        /// </summary>
+        public void StopReading()
+        {
+            DataReceived -= _readers;
+            _readers = null;
+        }
     }
 }
