@@ -24,15 +24,23 @@ namespace MITEVEX.PaintScale.Tests.Support
             _answer = answer;
             var name = "/tmp/scale-test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             PortName = name + "-app";
-            _socat = Process.Start(new ProcessStartInfo("socat",
-                $"pty,raw,echo=0,link={PortName} pty,raw,echo=0,link={name}-scale") { UseShellExecute = false });
-            for (var i = 0; i < 50 && !(File.Exists(PortName) && File.Exists(name + "-scale")); i++) Thread.Sleep(100);
+            _socat = StartPair(name);
             _scaleEnd = new SerialPort(name + "-scale", 19200) { NewLine = "\r\n" };
             _scaleEnd.DataReceived += OnData;
             _scaleEnd.Open();
         }
 
         public string PortName { get; }
+
+        /// <summary>Starts socat with the pair <c>name</c>-app and <c>name</c>-scale and waits until both ends exist.</summary>
+        internal static Process StartPair(string name)
+        {
+            var socat = Process.Start(new ProcessStartInfo("socat",
+                $"pty,raw,echo=0,link={name}-app pty,raw,echo=0,link={name}-scale") { UseShellExecute = false });
+            for (var i = 0; i < 50 && !(File.Exists(name + "-app") && File.Exists(name + "-scale")); i++) Thread.Sleep(100);
+            return socat;
+        }
+
         public BlockingCollection<string> Received { get; } = new BlockingCollection<string>();
 
         public void Send(string line) => _scaleEnd.WriteLine(line);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 
 namespace MITEVEX.PaintScale.Tests.Support
 {
@@ -20,8 +19,7 @@ namespace MITEVEX.PaintScale.Tests.Support
         {
             var name = "/tmp/headless-test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             PortName = name + "-app";
-            _socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={PortName} pty,raw,echo=0,link={name}-scale"));
-            for (var i = 0; i < 50 && !(File.Exists(PortName) && File.Exists(name + "-scale")); i++) Thread.Sleep(100);
+            _socat = ScaleOnPseudoTerminal.StartPair(name);
 
             var testFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
             var configuration = testFolder.Parent.Name;
