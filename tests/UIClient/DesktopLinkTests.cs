@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using MITEVEX.PaintScale.Domain;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.Mettler;
 using MITEVEX.PaintScale.Tests.Support;
 using MITEVEX.PaintScale.UIClient;
 using MITEVEX.PaintScale.UIClient.CustomUserActions.Commands;
+using MITEVEX.PaintScale.UIClient.Device;
+using MITEVEX.PaintScale.UIClient.IPC;
 using MITEVEX.PaintScale.UserInterface;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
@@ -59,9 +64,28 @@ namespace MITEVEX.PaintScale.Tests.UIClient
             Assert.That(rebooted, Is.EqualTo(1));
 
             station.Send("NoSuchCommand", new { BatchId = 7 });
+            station.Send("SelectBatchCommand", new { BatchId = "x" });
             station.Send("SelectBatchCommand", new { BatchId = 7 });
             station.Next("BatchMixStartedEvent");
             station.Logger.Received(1).WriteLine("<<<<< IpcServer Message of Unknown Type Received: {0}", Arg.Is<object[]>(a => a[0].ToString().StartsWith("NoSuchCommand")));
+            station.Logger.Received(1).LogError(Arg.Any<FormatException>());
+        }
+
+        [Test]
+        public void Dispose_EndsTheListener_WhetherItWaitsForAMessageOrForRoomForACommand()
+        {
+            foreach (var commandsSent in new[] { 0, 2 })
+            {
+                var fromUi = new BlockingCollection<Message>();
+                var server = Substitute.For<IUiNamedPipeServer>();
+                server.ServerReader.Returns(fromUi);
+                var device = new UiNamedPipeDevice(Substitute.For<ILogger>(), server, new UiDeviceState(Substitute.For<IApplicationCache>()), new CommandMapper(), null);
+                for (var i = 0; i < commandsSent; i++)
+                    fromUi.Add(new Message { Type = "CheckRegistrationCompletedCommand" });
+                Thread.Sleep(200);
+
+                Assert.That(Task.Run(device.Dispose).Wait(5000), Is.True, commandsSent + " commands sent");
+            }
         }
 
         private static IUserCommand Map(string json) => new CommandMapper().FromMessage(JsonConvert.DeserializeObject<Message>(json));

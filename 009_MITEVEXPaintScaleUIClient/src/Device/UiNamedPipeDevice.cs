@@ -28,6 +28,7 @@ namespace MITEVEX.PaintScale.UIClient.Device
         private readonly IUiNamedPipeServer _server;
         private readonly ICommandMapper _commandMapper;
         private readonly IScaleResponseDispatcher _dispatcher;
+        private readonly CancellationTokenSource _cancellationSource;
 
         public UiNamedPipeDevice(ILogger logger, IUiNamedPipeServer server, UiDeviceState state, ICommandMapper commandMapper ,IScaleResponseDispatcher dispatcher)
         {
@@ -41,15 +42,24 @@ namespace MITEVEX.PaintScale.UIClient.Device
 
             _commands = new BlockingCollection<IUserCommand>(1);
 
-            var cancellationSource = new CancellationTokenSource();
+            _cancellationSource = new CancellationTokenSource();
             _listenerTask = Task.Factory.StartNew(() =>
             {
                 while (!_server.ServerReader.IsCompleted)
                 {                    
-                    foreach (var message in _server.ServerReader.GetConsumingEnumerable())
+                    foreach (var message in _server.ServerReader.GetConsumingEnumerable(_cancellationSource.Token))
                     {
                         _logger.WriteLine("<<<<< IpcServer Command Received: {0}", message);
-                        var command =  _commandMapper.FromMessage(message);
+                        IUserCommand command;
+                        try
+                        {
+                            command = _commandMapper.FromMessage(message);
+                        }
+                        catch (Exception e)
+                        {
+                            _logger.LogError(e);
+                            continue;
+                        }
 
                         //the UI got asked to reboot the phone, we don't need to send that command on. 
                         if (command is BootInternetScaleCommand) 
@@ -73,7 +83,7 @@ namespace MITEVEX.PaintScale.UIClient.Device
                         if (usingNewIxteraWorkflows)
                         {
                             if (command is DoNothingCommand) continue;
-                            _commands.Add(command);
+                            _commands.Add(command, _cancellationSource.Token);
                         }
                         else
                         {
@@ -92,13 +102,20 @@ namespace MITEVEX.PaintScale.UIClient.Device
                 }
                 
             }
-            , cancellationSource.Token);
+            , _cancellationSource.Token);
             _listenerTask.ConfigureAwait(false);
         }
 
         public void Dispose()
         {
-            _listenerTask?.Wait();
+            _cancellationSource.Cancel();
+            try
+            {
+                _listenerTask?.Wait();
+            }
+            catch (AggregateException e) when (e.InnerException is OperationCanceledException)
+            {
+            }
             _listenerTask?.Dispose();
             _commands.CompleteAdding();
         }

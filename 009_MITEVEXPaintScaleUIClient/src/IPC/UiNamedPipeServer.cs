@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO.Pipes;
 using System.Linq;
 using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -24,10 +25,11 @@ namespace MITEVEX.PaintScale.UIClient.IPC
         public BlockingCollection<Message> ServerReader { get; } = new BlockingCollection<Message>();
         private NamedPipeServerStream _server;
         private Task _ReaderServiceTask;
+        private readonly CancellationTokenSource _listenCancellation = new CancellationTokenSource();
 
         public UiNamedPipeServer()
         {
-            _ReaderServiceTask = Task.Run(() => ListenInBackgroundAsync());
+            _ReaderServiceTask = Task.Run(() => ListenInBackgroundAsync(_listenCancellation.Token));
         }
 
         public void Write(Message messageToWrite)
@@ -39,6 +41,7 @@ namespace MITEVEX.PaintScale.UIClient.IPC
         public void Dispose()
         {
             ServerReader.CompleteAdding();
+            _listenCancellation.Cancel();
             _ReaderServiceTask?.Wait();
             _ReaderServiceTask?.Dispose();
             _server?.Dispose();
@@ -51,7 +54,15 @@ namespace MITEVEX.PaintScale.UIClient.IPC
             {
                 _server = null;
                 var newServer = MakeNewPipeServer();
-                newServer.WaitForConnection();
+                try
+                {
+                    await newServer.WaitForConnectionAsync(token);
+                }
+                catch (OperationCanceledException)
+                {
+                    newServer.Dispose();
+                    return;
+                }
 
                 using (_server = newServer)
                 {
@@ -63,7 +74,7 @@ namespace MITEVEX.PaintScale.UIClient.IPC
         private static NamedPipeServerStream MakeNewPipeServer()
         {
             var pipeSecurity = new PipeSecurity();
-            pipeSecurity.SetAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes| 
+            pipeSecurity.SetAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes| 
                     PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadPermissions, AccessControlType.Allow));
 
             return NamedPipeServerStreamAcl.Create(PipeName, PipeDirection.InOut, 5, PipeTransmissionMode.Message, PipeOptions.Asynchronous, BufferSize, BufferSize, pipeSecurity);
@@ -77,6 +88,7 @@ namespace MITEVEX.PaintScale.UIClient.IPC
         private readonly BlockingCollection<Message> _output;
 
         private readonly byte[] _buffer;
+        private readonly Decoder _decoder = EncodingUtf8.GetDecoder();
         private readonly StringBuilder _stringBuilder;
         private readonly CancellationTokenSource _sourceToCancel;
         private readonly NamedPipeServerStream _server;
@@ -125,7 +137,9 @@ namespace MITEVEX.PaintScale.UIClient.IPC
 
         private void AppendBuffer(int bytes)
         {
-            _stringBuilder.Append(EncodingUtf8.GetChars(_buffer, 0, bytes));
+            var chars = new char[_decoder.GetCharCount(_buffer, 0, bytes)];
+            _decoder.GetChars(_buffer, 0, bytes, chars, 0);
+            _stringBuilder.Append(chars);
         }
 
         private void PushMessagesIntoBackgroundWorker(string meansDisconnect = "DISCONNECT")
