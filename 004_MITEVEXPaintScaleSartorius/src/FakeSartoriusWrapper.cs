@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace MITEVEX.PaintScale.Sartorius
@@ -32,7 +33,8 @@ namespace MITEVEX.PaintScale.Sartorius
             {
                 // For example "10,-3" queues 10 then -3, so the first two weight requests return
                 // "W;S;+10.0g" and then "W;S;-3.0g".
-                SetInstructions(instructions.Split(',').Select(Convert.ToDecimal));
+                SetInstructions(instructions.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(weight => Convert.ToDecimal(weight, CultureInfo.InvariantCulture)));
             }
         }
 
@@ -122,7 +124,7 @@ namespace MITEVEX.PaintScale.Sartorius
             var operatorSign = weight > 0 ? "+" : "";
             // One decimal place, so -3 becomes "W;S;-3.0g", which matches the weight pattern the
             // client parses.
-            return $@"W;S;{operatorSign}{weight:0.0}g";
+            return $@"W;S;{operatorSign}{weight.ToString("0.0", CultureInfo.InvariantCulture)}g";
         }
 
         private void ArrangeDefaultResponses()

@@ -30,7 +30,7 @@ namespace MITEVEX.PaintScale.Sartorius
             {SartoriusCommandType.GetSerialNumber, @"SI;N"},
             {SartoriusCommandType.PresetTareValue, "TP;W;{0}"},
             {SartoriusCommandType.PresetTareZero, "TP;W;0.0"},
-            {SartoriusCommandType.DisplayText, "DS;W;"},
+            {SartoriusCommandType.DisplayText, "DS;W;{0}"},
             {SartoriusCommandType.Tare, "T;S"},
             {SartoriusCommandType.ClearTare, "T;C"},
             {SartoriusCommandType.SendStableWeightValue, "W;S"},

@@ -20,8 +20,8 @@ namespace MITEVEX.PaintScale.Sartorius
             "Sartorius Command Error: Command: {0}\nResults:{1}";
 
         /// <summary>
-        /// Set by Write and cleared by DoWork once the queue is empty; it is the only signal
-        /// between the caller and the loop.
+        /// Set by Write and cleared by DoWork once the queue is empty, both under a lock on the
+        /// queue; it is the only signal between the caller and the loop.
         /// </summary>
         private bool _doingWork;
 
@@ -76,8 +76,11 @@ namespace MITEVEX.PaintScale.Sartorius
 
         public ScaleWriteResult Write(ScaleCommand command)
         {
-            _pendingWriteCommands.Enqueue(command);
-            _doingWork = true;
+            lock (_pendingWriteCommands)
+            {
+                _pendingWriteCommands.Enqueue(command);
+                _doingWork = true;
+            }
             while (_doingWork)
             {
                 Thread.Sleep(200);
@@ -113,7 +116,10 @@ namespace MITEVEX.PaintScale.Sartorius
                 }
             }
 
-            _doingWork = false;
+            lock (_pendingWriteCommands)
+            {
+                _doingWork = !_pendingWriteCommands.IsEmpty;
+            }
         }
     }
 }

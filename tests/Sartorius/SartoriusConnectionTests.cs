@@ -26,6 +26,12 @@ namespace MITEVEX.PaintScale.Tests.Sartorius
         }
 
         [Test]
+        public void DisplayText_SendsTheTextToShow()
+        {
+            Assert.That(SartoriusCommands.Build(SartoriusCommandType.DisplayText, "Mix").Command, Is.EqualTo("DS;W;Mix"));
+        }
+
+        [Test]
         public void RealDriver_WithNoSartoriusAttached_FindsNone()
         {
             var opener = new SartoriusConnectionOpener(new SartoriusWrapper(), Substitute.For<ILogger>(), new RuntimeOptions());
