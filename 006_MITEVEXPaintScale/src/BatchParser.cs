@@ -42,20 +42,21 @@ namespace MITEVEX.PaintScale
             get
             {
                 if (BatchIsValid())
-                    return Batch.Ingredients;
+                    return Batch?.Ingredients ?? Enumerable.Empty<Ingredient>();
                 return Enumerable.Empty<Ingredient>();
             }
         }
 
         /// <summary>
-        /// Only the first batch of the array; Ingredients reads from this same batch.
+        /// Only the first batch of the array, or null when it is empty; Ingredients reads from this
+        /// same batch.
         /// </summary>
         public Batch Batch
         {
             get
             {
                 if (BatchIsValid())
-                    return _batches.First();
+                    return _batches.FirstOrDefault();
                 return null;
             }
         }

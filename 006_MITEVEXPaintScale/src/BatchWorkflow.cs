@@ -145,7 +145,7 @@ namespace MITEVEX.PaintScale
         }
 
         /// <summary>
-        /// Only a passed recalculation acts. The current step is cleaned up, and the recalculated
+        /// Only a completed recalculation acts. The current step is cleaned up, and the recalculated
         /// chain, built from the same payload and ending in OnBatchCompleted, replaces whatever
         /// followed that step.
         /// </summary>

@@ -53,26 +53,11 @@ namespace MITEVEX.PaintScale
 
 
                 case BatchAbortedEvent batchAborted:
-                    // Aborted and not-found batches release the main display only if a selection
-                    // was outstanding. Otherwise they are ignored.
-                    if (_batchAlreadySelected)
-                    {
-                        _batchAlreadySelected = false;
-                        _mainDisplayHandler.SignalCommandFinishedProcessing();
-                    }
-                    break;
-
                 case BatchNotFoundEvent batchNotFound:
-                    if (_batchAlreadySelected)
-                    {
-                        _batchAlreadySelected = false;
-                        _mainDisplayHandler.SignalCommandFinishedProcessing();
-                    }
-                    break;
-
                 case BatchClosedEvent batchClosedEvent:
-                    // A closed batch returns control to where selection began: the main display is
-                    // signalled, or the no-batches handler restarts the display itself.
+                    // An aborted, not-found or closed batch returns control to where selection
+                    // began, if a selection was outstanding: the main display is signalled, or the
+                    // no-batches handler restarts the display itself. Otherwise it is ignored.
                     if (_batchAlreadySelected && !_cameFromNoBatchScreen)
                     {
                         _batchAlreadySelected = false;

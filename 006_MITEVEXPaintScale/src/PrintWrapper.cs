@@ -17,6 +17,7 @@ namespace MITEVEX.PaintScale
 
             var pdfPrintProcess = new Process()
             {
+                EnableRaisingEvents = true,
                 StartInfo = new ProcessStartInfo()
                 {
                     Verb = "print",

@@ -6,7 +6,7 @@
  * attaches the data handler and starts the loop.
  */
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO.Ports;
 using System.Threading;
 using System.Threading.Tasks;
@@ -22,9 +22,9 @@ namespace MITEVEX.PaintScale
         private ISerialProbe _serialProbe;
         private readonly IApplicationCache _applicationCache;
         private readonly ILogger _logger;
-        private readonly Queue<string> _commandQueue = new Queue<string>();
+        private readonly ConcurrentQueue<string> _commandQueue = new ConcurrentQueue<string>();
         /// <summary>
-        /// Set after each write and cleared by every response line, which keeps at most one command
+        /// Set before each write and cleared by every response line, which keeps at most one command
         /// in flight.
         /// </summary>
         private bool _isWaitingForResponse;
@@ -66,12 +66,14 @@ namespace MITEVEX.PaintScale
             {
                 if (!_isWaitingForResponse && _commandQueue.Count > 0 && _serialProbe != null)
                 {
-                    var command = _commandQueue.Dequeue();
+                    _commandQueue.TryDequeue(out var command);
                     if (_applicationCache.EnableDiagnostics == true)
                     {
                         _logger.WriteLine("command : " + command);
                     }
 
+                    // Set before the write, so an answer handled at once clears it.
+                    _isWaitingForResponse = true;
                     try
                     {
                         _serialProbe.SerialPort.WriteLine(command);
@@ -79,12 +81,11 @@ namespace MITEVEX.PaintScale
                     catch (Exception)
                     {
                         // A failed write is logged and marks the cached ScaleRegistrationStatus as
-                        // Failed; the command is not put back on the queue.
+                        // Failed; the command is not put back on the queue, and no answer is awaited.
                         _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Failed;
                         _logger.WriteLine("Exception occurred");
+                        _isWaitingForResponse = false;
                     }
-
-                    _isWaitingForResponse = true;
                 }
 
                 Thread.Sleep(100);

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using MITEVEX.PaintScale.API;
 using MITEVEX.PaintScale.Commands;
 using MITEVEX.PaintScale.DisplayHandlers;
 using MITEVEX.PaintScale.Domain;
@@ -11,6 +14,8 @@ using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MenuItemsBuilder;
 using MITEVEX.PaintScale.MettlerToledo;
 using MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
+using MITEVEX.PaintScale.Tests.Support;
+using MITEVEX.PaintScale.UserInterface;
 using MITEVEX.PaintScale.WebAdapters;
 using NSubstitute;
 using NUnit.Framework;
@@ -129,6 +134,99 @@ namespace MITEVEX.PaintScale.Tests.Headless
             Assert.That(payload.GetNextIngredient(), Is.Null);
         }
 
+        [Test]
+        public void BatchParser_AnEmptyBatchesArrayGivesNoBatchAndNoIngredients()
+        {
+            var parser = new BatchParser("{\"Batches\":[]}");
+
+            Assert.That(parser.Batch, Is.Null);
+            Assert.That(parser.Ingredients, Is.Empty);
+        }
+
+        [Test]
+        public void BatchRetriever_SendsTheFilterWhole()
+        {
+            string asked = null;
+            using var service = new HttpService(request => { asked = request.QueryString["customerinfo"]; return (200, "{\"Batches\":[]}"); });
+            var cache = Substitute.For<IApplicationCache>();
+            cache.BaseUrl.Returns(service.BaseUrl);
+            var retriever = new BatchRetriever(new DataRetriever(new HttpClient(), Substitute.For<ILogger>(), cache, new ApiTokenHeaderBuilder(cache)));
+
+            retriever.GetBatchesForCustomerInfo("Smith & Sons #2");
+
+            Assert.That(asked, Is.EqualTo("Smith & Sons #2"));
+        }
+
+        [Test]
+        public void SerialAdapter_AFailedWriteDoesNotHoldBackTheNextCommand()
+        {
+            var probe = Substitute.For<ISerialProbe>();
+            var port = Substitute.For<ISerialPort>();
+            probe.SerialPort.Returns(port);
+            port.When(p => p.WriteLine("I4")).Do(_ => throw new InvalidOperationException("The port is closed."));
+            var adapter = new ScaleSerialAdapter(Substitute.For<IScaleResponseDispatcher>(), probe, Substitute.For<IApplicationCache>(), Substitute.For<ILogger>());
+            probe.ScaleConnected += Raise.Event<Action>();
+
+            adapter.Send("I4");
+            adapter.Send("I2");
+
+            Assert.That(SpinWait.SpinUntil(() => port.ReceivedCalls().Any(c => "I2".Equals(c.GetArguments().FirstOrDefault())), 3000), Is.True);
+        }
+
+        [Test]
+        public void Adapter_HandsControlBackToTheScreenTheSelectionCameFrom()
+        {
+            var main = Substitute.For<IMainDisplayHandler>();
+            var noBatches = Substitute.For<INoBatchesAvailableHandler>();
+            var adapter = new BatchWorkflowAdapter(main, noBatches);
+
+            noBatches.ActLikeBatchIsSelected().Returns(true);
+            adapter.HandleEvent(new BatchMixStartedEvent(5));
+            adapter.HandleEvent(new BatchNotFoundEvent(5));
+            noBatches.Received(1).ActLikeBatchIsComplete();
+            main.DidNotReceive().SignalCommandFinishedProcessing();
+
+            noBatches.ActLikeBatchIsSelected().Returns(false);
+            main.BatchSelected += Raise.Event<EventHandler<Batch>>(main, new Batch { Id = 6 });
+            adapter.HandleEvent(new BatchMixStartedEvent(6));
+            adapter.HandleEvent(new BatchClosedEvent(6));
+            main.Received(1).SignalCommandFinishedProcessing();
+            noBatches.Received(1).ActLikeBatchIsComplete();
+        }
+
+        private class ListeningPlaceContainerCommand : PlaceContainerCommand
+        {
+            public int KeysHeard;
+
+            public ListeningPlaceContainerCommand(IScaleCommandSender sender, IScaleResponseDispatcher dispatcher, ILogger logger) : base(sender, dispatcher, logger) { }
+
+            protected override void OnContainerPlacedKeyPress(object sender, ScaleKeyPress key)
+            {
+                KeysHeard++;
+                base.OnContainerPlacedKeyPress(sender, key);
+            }
+        }
+
+        [Test]
+        public void PlaceContainer_TakesTheTare_ThenLetsGoOfTheKeys()
+        {
+            var (dispatcher, _, logger) = Dispatcher();
+            var sender = Substitute.For<IScaleCommandSender>();
+            sender.When(s => s.HandleMettlerCommands(CommandType.RequestTareWeight, Arg.Any<string>()))
+                .Do(_ => Task.Run(() => dispatcher.Dispatch(null, "T S 300.00 g")));
+            var command = new ListeningPlaceContainerCommand(sender, dispatcher, logger);
+            var payload = new CommandPayload(new Batch { Ingredients = new List<Ingredient>() });
+
+            var placing = Task.Run(() => command.Execute(payload));
+            Assert.That(SpinWait.SpinUntil(() => sender.ReceivedCalls().Any(c => c.GetArguments().Contains("Place container")), 3000), Is.True);
+            dispatcher.Dispatch(null, "K C 7");
+            Assert.That(placing.Wait(5000), Is.True);
+            Assert.That(payload.CumulativeTareValue, Is.EqualTo(300m));
+
+            dispatcher.Dispatch(null, "K C 7");
+            Assert.That(command.KeysHeard, Is.EqualTo(1));
+        }
+
         /// <summary>A pour step on a scale whose replies come back through the dispatcher, as the serial adapter hands them on.</summary>
         private class PourBench
         {
@@ -203,6 +301,45 @@ namespace MITEVEX.PaintScale.Tests.Headless
             Assert.That(bench.Ingredient.ActualAmountInGrams, Is.EqualTo(40m));
         }
     
+        [Test]
+        public void PourIngredient_PresetsTheTareWithAPoint_WhateverTheMachinesCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var bench = new PourBench("0.00");
+                bench.Payload.CumulativeTareValue = 300.5m;
+                var pouring = bench.Run();
+                Assert.That(SpinWait.SpinUntil(() => bench.Sender.ReceivedCalls().Any(c => c.GetArguments().Contains("340.5")), 3000), Is.True, "tare preset 340.5");
+                bench.PressWhenShown("Red", 7);
+                Assert.That(pouring.Wait(5000), Is.True);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Test]
+        public void MainDisplay_FetchesByTheFilterChosenLast()
+        {
+            var cache = Substitute.For<IApplicationCache>();
+            var retriever = Substitute.For<IBatchRetriever>();
+            var display = new MainDisplayHandler(new MettlerToledoResponseDispatcher(cache, Substitute.For<ILogger>()), Substitute.For<IScaleCommandSender>(), retriever,
+                Substitute.For<IScaleSleepTimer>(), Substitute.For<IMainMenuItemsBuilder>(), Substitute.For<IManualModeHandler>(), Substitute.For<ILogger>(), cache);
+
+            bool Fetched(string filter) => SpinWait.SpinUntil(() => retriever.ReceivedCalls().Any(c => c.GetMethodInfo().Name.StartsWith("GetBatchesFor")
+                && filter.Equals(c.GetArguments()[0])), 3000);
+
+            display.StartDisplayForOrderNumber("RO-1");
+            Assert.That(Fetched("RO-1"), Is.True);
+            display.StartDisplayForCustomerInfo("ACME");
+            Assert.That(Fetched("ACME"), Is.True, "customer info after an order number");
+            display.StartDisplayForUser("op1");
+            Assert.That(Fetched("op1"), Is.True, "a user after customer info");
+        }
+
         [Test]
         public void MainDisplay_NavigatesTheMenu_SelectsABatch_SleepsAndWakes()
         {

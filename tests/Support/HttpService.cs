@@ -10,13 +10,13 @@ namespace MITEVEX.PaintScale.Tests.Support
     /// <summary>
     /// The mixing web service as the program's WebRequest clients meet it: an HTTP listener on
     /// 127.0.0.1 that answers each request with what <c>answer</c> gives, recording each request as
-    /// "METHOD path Api-Token".
+    /// "METHOD path Api-Token"; a chunked service sends its answers with no Content-Length.
     /// </summary>
     public sealed class HttpService : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
 
-        public HttpService(Func<HttpListenerRequest, (int Status, string Body)> answer)
+        public HttpService(Func<HttpListenerRequest, (int Status, string Body)> answer, bool chunked = false)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -34,7 +34,8 @@ namespace MITEVEX.PaintScale.Tests.Support
                     var (status, body) = answer(context.Request);
                     var bytes = Encoding.UTF8.GetBytes(body ?? "");
                     context.Response.StatusCode = status;
-                    context.Response.ContentLength64 = bytes.Length;
+                    if (chunked) context.Response.SendChunked = true;
+                    else context.Response.ContentLength64 = bytes.Length;
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();
                 }

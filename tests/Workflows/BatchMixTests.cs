@@ -40,6 +40,19 @@ namespace MITEVEX.PaintScale.Tests.Workflows
             opened.ScaleDevice.Dispose();
         }
 
+        [Test]
+        public void Label_SentInChunks_IsReadWhole()
+        {
+            using var service = new HttpService(_ => (200, "LABEL 101"), chunked: true);
+            var cache = Substitute.For<IApplicationCache>();
+            cache.BaseUrl.Returns(service.BaseUrl);
+            var executor = new WebAdapters.WebRequestExecutor(cache, new WebRequestBuilder(), new ApiTokenHeaderBuilder(cache), Substitute.For<ILogger>());
+
+            var label = executor.Get("/api/scaleservices/getlabelforbatch/101");
+
+            Assert.That(System.Text.Encoding.UTF8.GetString(label.Content), Is.EqualTo("LABEL 101"));
+        }
+
         /// <summary>A scale whose stable readings come from the list, on a pan that holds 7500 g.</summary>
         private static IScaleInterface Scale(params decimal[] readings)
         {

@@ -83,7 +83,7 @@ namespace MITEVEX.PaintScale.Commands
         protected override void TearDown()
         {
             _dispatcher.TareWeightReceived -= OnTareWeightReceived;
-            _dispatcher.KeyPressed -= OnKeyPressed;
+            _dispatcher.KeyPressed -= OnContainerPlacedKeyPress;
         }
 
         private void WaitForContainerTare()

@@ -7,6 +7,7 @@
  * recalculation check, and that result, like skips and aborts, is raised through BatchEvent.
  */
 using System;
+using System.Globalization;
 using MITEVEX.PaintScale.Domain;
 using MITEVEX.PaintScale.Events;
 using MITEVEX.PaintScale.Interfaces;
@@ -121,7 +122,7 @@ namespace MITEVEX.PaintScale.Commands
 
         private static string FormattedWeight(decimal weight)
         {
-            return string.Format("{0:0.##}", weight);
+            return string.Format(CultureInfo.InvariantCulture, "{0:0.##}", weight);
         }
 
         private void UpdateIngredientPouredWeights(decimal scaleStableWeight)

@@ -47,6 +47,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// </summary>
         private void OnCustomerInfoMenuItemsAvailable(object sender, LinkedList<IMenuItem> customerInfoMenuItems)
         {
+            _waitForCustomerInfoSelection = true;
             SetupEvents();
             _customerInfoMenuItems = customerInfoMenuItems;
             _currentCustomerInfoMenuItem = _customerInfoMenuItems.First.Value;          
@@ -64,7 +65,6 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// </summary>
         private void WaitForCustomerInfoSelection()
         {
-            _waitForCustomerInfoSelection = true;
             while (_waitForCustomerInfoSelection)
             {
                 Thread.Sleep(35);

@@ -76,7 +76,8 @@ public class MainDisplayHandler : IMainDisplayHandler
     public LinkedList<IMenuItem> MenuItems { get; private set; } = null!;
 
     /// <summary>
-    /// These filters persist between cycles, and only unregistering clears one of them (the user).
+    /// These filters persist between cycles. Choosing a user clears the order number and customer
+    /// info, choosing customer info clears the order number, and unregistering clears the user.
     /// </summary>
     private string _currentUser = "";
     private string _currentOrderNumber = "";
@@ -134,6 +135,8 @@ public class MainDisplayHandler : IMainDisplayHandler
     {
 
         _currentUser = user;
+        _currentOrderNumber = "";
+        _currentCustomerInfo = "";
         Start();
             
     }
@@ -147,6 +150,7 @@ public class MainDisplayHandler : IMainDisplayHandler
     public void StartDisplayForCustomerInfo(string customerInfo)
     {
         _currentCustomerInfo = customerInfo;
+        _currentOrderNumber = "";
         Start();
     }
 
@@ -403,12 +407,12 @@ public class MainDisplayHandler : IMainDisplayHandler
 
     private void DoUnregister()
     {
-        // Releases both waits so the menu loop leaves its current cycle; _scaleInUnRegisterMode
-        // then keeps it from calling Start again.
+        // Releases both waits so the menu loop leaves its current cycle; _scaleInUnRegisterMode,
+        // set first, then keeps it from calling Start again.
+        _scaleInUnRegisterMode = true;
         _menuSelectionWaitHandle.Set();
         Thread.Sleep(1000);
         SignalCommandFinishedProcessing();
-        _scaleInUnRegisterMode = true;
         _scaleSleepTimer.StayAwake();
         // Clears only the user filter; an order number or customer info stays set.
         _currentUser = "";

@@ -48,6 +48,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// </summary>
         private void OnOrderNumberMenuItemsAvailable(object sender, LinkedList<IMenuItem> userMenuItems)
         {
+            _waitForOrderNumberSelection = true;
             SetupEvents();
             _userMenuItems = userMenuItems;
             _currentOrderNumberMenuItem = _userMenuItems.First.Value;          
@@ -65,7 +66,6 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// </summary>
         private void WaitForOrderNumberSelection()
         {
-            _waitForOrderNumberSelection = true;
             while (_waitForOrderNumberSelection)
             {
                 Thread.Sleep(35);

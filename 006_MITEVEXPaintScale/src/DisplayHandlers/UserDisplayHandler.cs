@@ -46,6 +46,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// </summary>
         private void OnUserMenuItemsAvailable(object sender, LinkedList<IMenuItem> userMenuItems)
         {
+            _waitForUserSelection = true;
             SetupEvents();
             _userMenuItems = userMenuItems;
             _currentUserMenuItem = _userMenuItems.First.Value;          
@@ -58,12 +59,11 @@ namespace MITEVEX.PaintScale.DisplayHandlers
             _commandSender.HandleMettlerCommands(CommandType.DisplayText, _currentUserMenuItem.DisplayName);
         }
         /// <summary>
-        /// The flag is set here and cleared only by Enter or Clear in the key handler; the thread
-        /// re-checks it every 35 ms.
+        /// The flag is set before the key handler is attached and cleared only by Enter or Clear in
+        /// the key handler; the thread re-checks it every 35 ms.
         /// </summary>
         private void WaitForUserSelection()
         {
-            _waitForUserSelection = true;
             while (_waitForUserSelection)
             {
                 Thread.Sleep(35);

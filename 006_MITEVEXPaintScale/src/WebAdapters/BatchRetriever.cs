@@ -161,9 +161,9 @@ public class BatchRetriever : IBatchRetriever
         {
             return GetAllBatches();
         }
-        // The filter is appended to the query as given; for example, user op1 gives
+        // The filter is appended to the query escaped; for example, user op1 gives
         // /api/scaleservices/getbatchesforuser?username=op1.
-        string action = "/api/scaleservices/getbatchesforuser?username=" + user;
+        string action = "/api/scaleservices/getbatchesforuser?username=" + Uri.EscapeDataString(user);
         return _dataRetriever.Retrieve(action);
     }
 
@@ -173,7 +173,7 @@ public class BatchRetriever : IBatchRetriever
         {
             return GetAllBatches();
         }
-        string action = "/api/scaleservices/getbatchesforordernumber?ordernumber=" +  orderNumber;
+        string action = "/api/scaleservices/getbatchesforordernumber?ordernumber=" +  Uri.EscapeDataString(orderNumber);
         return _dataRetriever.Retrieve(action);
     }
 
@@ -183,7 +183,7 @@ public class BatchRetriever : IBatchRetriever
         {
             return GetAllBatches();
         }
-        string action = "/api/scaleservices/getbatchesforcustomerinfo?customerinfo=" + customerInfo;
+        string action = "/api/scaleservices/getbatchesforcustomerinfo?customerinfo=" + Uri.EscapeDataString(customerInfo);
         return _dataRetriever.Retrieve(action);
     }
 

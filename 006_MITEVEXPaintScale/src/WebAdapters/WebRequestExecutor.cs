@@ -52,8 +52,16 @@ public class WebRequestExecutor : IWebRequestExecutor
             {
                 using (var reader = new BinaryReader(httpWebResponse.GetResponseStream()))
                 {
-                    // The byte count comes from the response's Content-Length header.
-                    receiveBytes = reader.ReadBytes((int)httpWebResponse.ContentLength);
+                    // The byte count comes from the response's Content-Length header; a chunked
+                    // answer has none and is read to its end.
+                    if (httpWebResponse.ContentLength >= 0)
+                        receiveBytes = reader.ReadBytes((int)httpWebResponse.ContentLength);
+                    else
+                    {
+                        var body = new MemoryStream();
+                        reader.BaseStream.CopyTo(body);
+                        receiveBytes = body.ToArray();
+                    }
                     reader.Close();
                 }
             }
