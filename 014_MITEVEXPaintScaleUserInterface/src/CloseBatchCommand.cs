@@ -14,7 +14,7 @@ namespace MITEVEX.PaintScale.UserInterface
 
 		public CloseBatchCommand(bool aborted = false, int? batchId = null)
 		{
-			batchId = null;
+			this.batchId = batchId;
 			Aborted = aborted;
 		}
 
