@@ -46,21 +46,28 @@ namespace MITEVEX.PaintScale.Mettler
         /// <summary>
         /// Reads one stable weight and adds it to the target. For example, a target of 50 and a
         /// reading of "-12.5" return 37.5. The reading is parsed with the invariant culture, so a
-        /// decimal point is expected whatever the PC's locale.
+        /// decimal point is expected whatever the PC's locale. A balance that cannot give a stable
+        /// weight yet, for example while the load moves, is asked again.
         /// </summary>
         public decimal GetChangeInWeight(decimal targetAmount)
         {
-            var val = _mettlerDevice.WriteResponse(new Command(CommandType.SendStableWeightValue),
-                new[] { ResponseType.StableWeightValueReceived, ResponseType.SendStableWeightValueNotExecutable })
-                .Params[0];
+            Response response;
+            do
+            {
+                response = _mettlerDevice.WriteResponse(new Command(CommandType.SendStableWeightValue),
+                    new[] { ResponseType.StableWeightValueReceived, ResponseType.SendStableWeightValueNotExecutable });
+            }
+            while (response.Type == ResponseType.SendStableWeightValueNotExecutable);
+            var val = response.Params[0];
 
             var parsed = decimal.Parse(val, CultureInfo.InvariantCulture);
             return targetAmount + parsed;
         }
 
         /// <summary>
-        /// Zeroes first, then presets the tare, so the preset starts from a fresh zero. The "##.##"
-        /// format sends at most two decimals and no padding zeros, so 12.3 goes out as "12.3".
+        /// Zeroes first, then presets the tare, so the preset starts from a fresh zero. The "0.##"
+        /// format sends at most two decimals and no padding zeros with a decimal point, so 12.3 goes
+        /// out as "12.3" and zero as "0".
         /// </summary>
         public void SetIngredientWeight(decimal amount)
         {
@@ -68,7 +75,7 @@ namespace MITEVEX.PaintScale.Mettler
                 new[] { ResponseType.ZeroAccepted });
 
             _mettlerDevice.WriteResponse(new Command(CommandType.PresetTareValue,
-                $"{amount:##.##}"),
+                amount.ToString("0.##", CultureInfo.InvariantCulture)),
                 new[] { ResponseType.SendTareWeightValueReceived, ResponseType.SendTareWeightValueNotExecutable, ResponseType.SendTareWeightInvalidParam, ResponseType.Unknown });
         }
 
@@ -132,11 +139,12 @@ namespace MITEVEX.PaintScale.Mettler
         /// </summary>
         public ProbeResult Open(string comPort)
         {
+            SerialPort port = null;
             try
             {
                 // Uses 19200 baud, 8 data bits, no parity, one stop bit and no handshake. Reads
                 // and writes time out after 500 ms.
-                var port = new SerialPort
+                port = new SerialPort
                 {
                     PortName = comPort,
                     BaudRate = 19200,
@@ -195,7 +203,7 @@ namespace MITEVEX.PaintScale.Mettler
 
                     // Only these exact spellings are recognised. Any other model string leaves the
                     // model Unknown, which the check below rejects.
-                    switch (modelResponse.Params[0])
+                    switch (modelResponse.Type == ResponseType.ScaleModelFound ? modelResponse.Params[0] : null)
                     {
                         case "PANDA":
                         case "Panda":
@@ -222,7 +230,9 @@ namespace MITEVEX.PaintScale.Mettler
             }
             catch
             {
-                // Reached on any failure, including timeouts from the serial port or the token.
+                // Reached on any failure, including timeouts from the serial port or the token; an
+                // opened port is closed.
+                if (port != null) ClosePort(port);
                 return new MettlerProbeResult { ScaleDeviceFound = false };
             }
         }

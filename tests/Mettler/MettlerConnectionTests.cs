@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using MITEVEX.PaintScale.Domain;
@@ -61,6 +63,74 @@ namespace MITEVEX.PaintScale.Tests.Mettler
             Assert.That(zero.Type, Is.EqualTo(ResponseType.Unknown));
             Assert.That(zero.Params, Is.Empty);
             port.Close();
+        }
+
+        [Test]
+        public void Open_ClosesThePort_WhenTheScaleAnswersWithNoModel()
+        {
+            using var scale = new ScaleOnPseudoTerminal(line => line == "I4" || line == "@" ? "I4 A \"B1\"" : line == "I2" ? "I2 A" : null);
+            var terminal = new FileInfo(scale.PortName).ResolveLinkTarget(true).FullName;
+            int OpenOnTerminal() => Directory.GetFiles("/proc/self/fd").Count(fd => new FileInfo(fd).LinkTarget == terminal);
+
+            Assert.That(new MettlerConnectionOpener().Open(scale.PortName).ScaleDeviceFound, Is.False);
+            Assert.That(OpenOnTerminal(), Is.Zero);
+        }
+
+        private static (MettlerClient, MettlerDevice, SerialPort) Client(ScaleOnPseudoTerminal scale)
+        {
+            var port = new SerialPort(scale.PortName, 19200);
+            port.Open();
+            var device = new MettlerDevice(new BlockingCollection<Command>(1), new BlockingCollection<Response>(), new BlockingCollection<KeyPress>(1), port);
+            return (new MettlerClient(device, ScaleModel.Mettler), device, port);
+        }
+
+        [Test]
+        public void GetChangeInWeight_AsksAgainWhileTheLoadMoves()
+        {
+            var asked = 0;
+            using var scale = new ScaleOnPseudoTerminal(line => line != "S" ? null : ++asked == 1 ? "S I" : "S S     12.50 g");
+            var (client, _, port) = Client(scale);
+
+            Assert.That(client.GetChangeInWeight(50), Is.EqualTo(62.5m));
+            port.Close();
+        }
+
+        [Test]
+        public void SetIngredientWeight_PresetsWithAPoint_AndZeroAsZero_WhateverTheMachinesCulture()
+        {
+            using var scale = new ScaleOnPseudoTerminal(line => line == "Z" ? "Z A" : line.StartsWith("TA ") ? "TA A 0.00 g" : null);
+            var (client, _, port) = Client(scale);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                client.SetIngredientWeight(12.5m);
+                client.SetIngredientWeight(0m);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.That(scale.Received.Take(), Is.EqualTo("Z"));
+            Assert.That(scale.Received.Take(), Is.EqualTo("TA 12.5 g"));
+            Assert.That(scale.Received.Take(), Is.EqualTo("Z"));
+            Assert.That(scale.Received.Take(), Is.EqualTo("TA 0 g"));
+            port.Close();
+        }
+
+        [Test]
+        public void WriteResponse_OnAClosedPort_AnswersClosed_CommandAfterCommand()
+        {
+            using var scale = new ScaleOnPseudoTerminal(_ => null);
+            var (_, device, port) = Client(scale);
+            port.Close();
+
+            foreach (var command in new[] { CommandType.ZeroScale, CommandType.SendStableWeightValue })
+            {
+                using var timeout = new CancellationTokenSource(2000);
+                Assert.That(device.WriteResponse(new Command(command), new[] { ResponseType.Closed }, timeout.Token).Type, Is.EqualTo(ResponseType.Closed), command.ToString());
+            }
         }
 
         [Test]

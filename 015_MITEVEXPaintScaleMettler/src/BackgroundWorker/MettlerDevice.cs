@@ -47,6 +47,7 @@ namespace MITEVEX.PaintScale.Mettler.BackgroundWorker
                     catch (Exception)
                     {
                         command.Response = new Response(ResponseType.Closed);
+                        continue;
                     }
 
                     try

@@ -9,6 +9,7 @@ namespace MITEVEX.PaintScale.Mettler.ScaleStrings
     {
         private readonly string _trimmedText;
         private readonly int _screenSize;
+        private readonly int _paddingAmount;
         private readonly StringBuilder _stringBuilder;
         private bool _isStarted;
 
@@ -29,7 +30,8 @@ namespace MITEVEX.PaintScale.Mettler.ScaleStrings
             }
 
             _stringBuilder = new StringBuilder(_trimmedText);
-            _stringBuilder.Append(' ', paddingAmount ?? screenSize - 1);
+            _paddingAmount = paddingAmount ?? Math.Max(screenSize - 1, 0);
+            _stringBuilder.Append(' ', _paddingAmount);
             _screenSize = screenSize;
         }
 
@@ -68,7 +70,7 @@ namespace MITEVEX.PaintScale.Mettler.ScaleStrings
             _stringBuilder.Clear();
             _stringBuilder.Append(_trimmedText);
             if (_trimmedText.Length == _screenSize) return;
-            _stringBuilder.Append(' ', _screenSize - 1);
+            _stringBuilder.Append(' ', _paddingAmount);
         }
 
         public string Current
