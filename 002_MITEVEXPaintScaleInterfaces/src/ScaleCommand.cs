@@ -1,11 +1,11 @@
 /*
- * Abstract scale command whose Command text has a private setter, so only this class itself can
- * assign it.
+ * Abstract scale command whose Command text has a protected setter, so the derived command that
+ * builds the text assigns it.
  */
 namespace MITEVEX.PaintScale.Interfaces
 {
     public abstract class ScaleCommand
     {
-        public string Command { get; private set; }
+        public string Command { get; protected set; }
     }
 }

@@ -10,6 +10,7 @@ namespace MITEVEX.PaintScale.Sartorius
         public SartoriusCommand(string commandText)
         {
             Command = commandText;
+            base.Command = commandText;
         }
 
         public string Command { get; }

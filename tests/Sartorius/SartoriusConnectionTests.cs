@@ -32,6 +32,21 @@ namespace MITEVEX.PaintScale.Tests.Sartorius
         }
 
         [Test]
+        public void ErrorReply_IsLoggedWithTheCommandThatGotIt()
+        {
+            var wrapper = Substitute.For<ISartoriusWrapper>();
+            wrapper.Write(Arg.Any<int>(), "T;S").Returns("E01");
+            var logger = Substitute.For<ILogger>();
+            var device = new SartoriusDevice("/dev/ttyUSB7", wrapper, logger);
+            System.Threading.Tasks.Task.Run(device.Initialize);
+
+            device.Write(SartoriusCommands.Build(SartoriusCommandType.Tare));
+
+            logger.Received(1).WriteLine(Arg.Any<string>(), Arg.Is<object[]>(args => "T;S".Equals(args[0]) && "E01".Equals(args[1])));
+            device.Dispose();
+        }
+
+        [Test]
         public void RealDriver_WithNoSartoriusAttached_FindsNone()
         {
             var opener = new SartoriusConnectionOpener(new SartoriusWrapper(), Substitute.For<ILogger>(), new RuntimeOptions());
