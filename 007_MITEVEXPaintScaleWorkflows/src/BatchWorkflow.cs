@@ -268,6 +268,7 @@ namespace MITEVEX.PaintScale.Workflows
 
             _batch = data.Data;
 
+            _batchJobToken?.Dispose();
             _batchJobToken = CancellationTokenSource.CreateLinkedTokenSource(token);
             // The mix loop runs on its own task with a token linked to the caller's, so cancelling
             // either token ends it.
@@ -356,9 +357,9 @@ namespace MITEVEX.PaintScale.Workflows
         }
 
         /// <summary>
-        /// Declining the abort re-sends the current pour screen. Confirming records whatever the
-        /// scale shows for an unrecorded current ingredient, then queues the batch flagged Aborted
-        /// and ends the job.
+        /// Declining the abort re-sends the current pour screen. Confirming adds what the scale shows
+        /// to what an unrecorded current ingredient already holds, then queues the batch flagged
+        /// Aborted and ends the job.
         /// </summary>
         private IBatchEvent HandleBatchAborted(AbortBatchCommand abortCommand)
         {
@@ -369,7 +370,7 @@ namespace MITEVEX.PaintScale.Workflows
             {
                 if (!_currentIngredient.ActualRecorded)
                 {
-                    _currentIngredient.ActualAmountInGrams = _interfaceFacade.GetChangeInWeight(_currentIngredient.TargetAmountInGrams);
+                    _currentIngredient.ActualAmountInGrams = (_currentIngredient.ActualAmountInGrams ?? decimal.Zero) + _interfaceFacade.GetChangeInWeight(_currentIngredient.ToPourInGrams);
                 }
             }
             catch (NullReferenceException e)

@@ -56,6 +56,8 @@ namespace MITEVEX.PaintScale.Workflows
 
                     //remove from the list since it has finished
                     tasks.Remove(result);
+                    // A failed wait ends the others before its exception is rethrown below.
+                    if (result.IsFaulted) cts.Cancel(false);
 
                     //only cancel when a non DoNothingCommand is returned
                     if (!(result.Result is DoNothingCommand))

@@ -176,6 +176,26 @@ namespace MITEVEX.PaintScale.Tests.Workflows
         }
 
         [Test]
+        public void Abort_AfterADeclinedUnderpour_KeepsWhatWasPouredBefore()
+        {
+            var scale = Scale(300, -10, -5, -2);
+            using var station = Mixing(scale, 40, 20);
+            station.Next("PourIngredientEvent");
+            Tare(station, "UnderpourEvent");
+            station.Send("UnderpourCommand", new { BatchId = 7, ShouldRecalculate = true, ShouldAdvance = false });
+            station.Next("PourIngredientEvent");
+            Tare(station, "UnderpourEvent");
+            station.Send("UnderpourCommand", new { BatchId = 7, ShouldRecalculate = false, ShouldAdvance = false });
+            station.Next("PourIngredientEvent");
+            scale.Received(1).SetIngredientWeight(5m);
+
+            station.Send("AbortBatchCommand", new { BatchId = 7, ShouldAbort = true });
+            station.Next("ProcessingBatchMixEvent");
+            station.Next("BatchAbortedEvent");
+            Assert.That(MixStation.Actuals(station.Posted.Take()), Is.EqualTo(new[] { 30m, 13m }));
+        }
+
+        [Test]
         public void Select_RefusesTooBigQueuedAndUnknownBatches_AndMixLaterPutsABatchOff()
         {
             using var station = new MixStation(Scale(), id => id == 404 ? "null" : MixStation.BatchJson(id, id == 8 ? 7600 : 100), saveStatus: 500);
