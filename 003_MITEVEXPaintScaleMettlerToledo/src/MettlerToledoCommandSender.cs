@@ -142,9 +142,10 @@ namespace MITEVEX.PaintScale.MettlerToledo
 
         public void DisplaySecondaryText(string message)
         {
-            // Clearing Continue on the token given to the previous scroll action tells it to stop
-            // before this message is shown. The old thread is not joined.
+            // Clearing Continue on the token given to the previous scroll action tells it to stop,
+            // and joining its thread lets its last frame go out before this message is shown.
             _token.Continue = false;
+            _scrollDisplayThread?.Join();
             if (_applicationCache.ScaleModel == ScaleModel.Panda)
             {
                 message = message.ToUpper(); //Panda uses uppercase secondary text display
