@@ -52,8 +52,8 @@ namespace MITEVEX.PaintScale
         {
             if (press == ScaleKeyPress.Yes || press == ScaleKeyPress.No)
             {
-                _confirmed = true;
                 _confirmResult = press == ScaleKeyPress.Yes ? Confirm.Yes : Confirm.No;
+                _confirmed = true;
             }
         }
     }

@@ -121,6 +121,7 @@ namespace MITEVEX.PaintScale
 
         void WaitUntilSleepTimerExpires(int seconds)
         {
+            var waitHandle = _waitForKeyPressOrSleepTimerExpired;
             _sleepTimerExpired = false;
             DateTime start = DateTime.Now;
             // TimeSpan.Seconds is the 0–59 seconds component, not the total. With 15 it still ends
@@ -129,9 +130,11 @@ namespace MITEVEX.PaintScale
             {
                 Thread.Sleep(35);
             }
+            // A later pass has its own handle and timer, so this one ends quietly.
+            if (waitHandle != _waitForKeyPressOrSleepTimerExpired) return;
             // The flag is set before the signal, so the released waiter reads it as true.
             _sleepTimerExpired = true;
-            _waitForKeyPressOrSleepTimerExpired.Set();
+            waitHandle.Set();
         }
 
         void EnterIntoManualMode()

@@ -20,6 +20,7 @@ namespace MITEVEX.PaintScale
                 EnableRaisingEvents = true,
                 StartInfo = new ProcessStartInfo()
                 {
+                    UseShellExecute = true,
                     Verb = "print",
                     FileName = fileName,
                     CreateNoWindow = true,
@@ -27,7 +28,7 @@ namespace MITEVEX.PaintScale
                 }
             };
 
-            pdfPrintProcess.Exited += (sender, args) => { DeleteFile(fileName); };
+            pdfPrintProcess.Exited += (sender, args) => { DeleteFile(fileName); pdfPrintProcess.Dispose(); };
             pdfPrintProcess.Start();
             pdfPrintProcess.WaitForInputIdle();
             // Gives the handling application three seconds to send the job before it is closed.

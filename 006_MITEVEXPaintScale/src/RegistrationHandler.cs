@@ -55,7 +55,15 @@ namespace MITEVEX.PaintScale
 
         private async Task StartRegistrationWorkflow()
         {
-            await Task.Run(() => _applicationManager.Start());
+            try
+            {
+                await Task.Run(() => _applicationManager.Start());
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e);
+                UnregisterFailed();
+            }
         }
 
         /// <summary>

@@ -28,6 +28,8 @@ namespace MITEVEX.PaintScale
 
         public void Start()
         {
+            // Raised before the reset is sent, so an answer handled at once cannot be overwritten.
+            _waitingForScaleReset = true;
             _commandSender.HandleMettlerCommands(CommandType.ResetScale);
             WaitForScaleReset();
             // Gives the scale a second after its reset answer before the zero commands are sent.
@@ -53,7 +55,6 @@ namespace MITEVEX.PaintScale
 
         private void WaitForScaleReset()
         {
-            _waitingForScaleReset = true;
             while (_waitingForScaleReset == true)
             {
                 Thread.Sleep(25);

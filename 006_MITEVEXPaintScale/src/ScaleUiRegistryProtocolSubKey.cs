@@ -189,14 +189,14 @@ namespace MITEVEX.PaintScale
             {
                 try
                 {
-                    var classesKey = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Classes", true);
+                    using var classesKey = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Classes", true);
                     if (classesKey == null)
                     {
                         logger.WriteLine("Failed to Create Protocol.");
                         return;
                     }
 
-                    var registryKey = classesKey.CreateSubKey(SubkeyName);
+                    using var registryKey = classesKey.CreateSubKey(SubkeyName);
                     if (registryKey == null)
                     {
                         logger.WriteLine("Failed to Create Protocol.");
@@ -207,7 +207,7 @@ namespace MITEVEX.PaintScale
                     registryKey.SetValue(Name, string.Empty);
                     registryKey.SetValue(string.Empty, Value);
 
-                    var locationKey = registryKey.CreateSubKey(LocationOfUriKey);
+                    using var locationKey = registryKey.CreateSubKey(LocationOfUriKey);
                     locationKey?.SetValue(string.Empty, UriValueTemplate(mgr.RootAppDirectory,
                         mgr.CurrentlyInstalledVersion()));
                 }

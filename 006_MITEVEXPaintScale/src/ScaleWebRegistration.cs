@@ -51,8 +51,14 @@ namespace MITEVEX.PaintScale
         {
             _scaleRegistrationFacade = interfacesToTakeEventFrom;
             interfacesToTakeEventFrom.RegistrationCommandDispatcher += OnCommandReceived;
-            AttemptRegistration(TimeSpan.FromSeconds(timeToWaitBetweenRetriesInSeconds));
-            interfacesToTakeEventFrom.RegistrationCommandDispatcher -= OnCommandReceived;
+            try
+            {
+                AttemptRegistration(TimeSpan.FromSeconds(timeToWaitBetweenRetriesInSeconds));
+            }
+            finally
+            {
+                interfacesToTakeEventFrom.RegistrationCommandDispatcher -= OnCommandReceived;
+            }
         }
 
         private void AttemptRegistration(TimeSpan timeToWaitBetweenRetries)
@@ -95,6 +101,7 @@ namespace MITEVEX.PaintScale
             }
 
             // Reached only when every one of the MaxRetries attempts failed to check in.
+            _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Failed;
             _scaleRegistrationFacade.HandleEvent(new
                 RegistrationFailed(Properties.ErrorCodes.CheckInFailed, Properties.ErrorMessages.CheckInternetConnection,
                     _applicationCache.SerialNumber));
@@ -148,6 +155,7 @@ namespace MITEVEX.PaintScale
                         Resources.RegistrationFailedMsg,
                         _applicationCache.SerialNumber);
                 _scaleRegistrationFacade.HandleEvent(registrationFailed);
+                _applicationCache.ScaleRegistrationStatus = ScaleRegistrationStatus.Failed;
                 _waitingForRegistrationToFinish = false;
                 return;
             }

@@ -69,7 +69,7 @@ namespace MITEVEX.PaintScale
         }
 
         /// <summary>
-        /// Sends a DELETE and ignores the response. Any failure surfaces as
+        /// Sends a DELETE and closes the response unread. Any failure surfaces as
         /// RemoveRegistrationFailedException.
         /// </summary>
         public void RemoveRegistration()
@@ -77,7 +77,7 @@ namespace MITEVEX.PaintScale
             try
             {
                 Uri url = BuildUrl("/api/scaleservices/unregister");
-                _webRequestBuilder.Build(url, "DELETE", 15, BuildHttpHeader()).GetResponse();
+                _webRequestBuilder.Build(url, "DELETE", 15, BuildHttpHeader()).GetResponse().Close();
             }
             catch (WebException e)
             {

@@ -366,19 +366,19 @@ public class MainDisplayHandler : IMainDisplayHandler
     private void DisplayCheckingBatchesText()
     {
         string checkingForBatchesText;
-        // The text checks user first, then order number, then customer info, and falls back to the
-        // all-batches label.
-        if (!string.IsNullOrEmpty(_currentUser))
-        {
-            checkingForBatchesText = string.Format(Resources.CheckingForBatches, _currentUser);
-        }
-        else if (!string.IsNullOrEmpty(_currentOrderNumber))
+        // The text names the filter Start looks up: order number first, then customer info, then
+        // user, and falls back to the all-batches label.
+        if (!string.IsNullOrEmpty(_currentOrderNumber))
         {
             checkingForBatchesText = string.Format(Resources.CheckingForBatches, _currentOrderNumber);
         }
         else if (!string.IsNullOrEmpty(_currentCustomerInfo))
         {
             checkingForBatchesText = string.Format(Resources.CheckingForBatches, _currentCustomerInfo);
+        }
+        else if (!string.IsNullOrEmpty(_currentUser))
+        {
+            checkingForBatchesText = string.Format(Resources.CheckingForBatches, _currentUser);
         }
         else
         {
