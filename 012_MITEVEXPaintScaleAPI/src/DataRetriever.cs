@@ -37,8 +37,9 @@ namespace MITEVEX.PaintScale.API
         public RetrieveResult Retrieve(string path)
         {
             var url = _applicationCache.BaseUrl + path;
-            // Attempts follow each other without delay. An OK or Unauthorized status ends the loop
-            // at once, and exceptions from GetAsync are not caught here, so they reach the caller.
+            // Attempts follow each other without delay. An OK, No Content or Unauthorized status ends
+            // the loop at once, and exceptions from GetAsync are not caught here, so they reach the
+            // caller.
             const int maxRetries = 5;
             for (var retry = 1; retry <= maxRetries; retry++)
             {
@@ -47,12 +48,12 @@ namespace MITEVEX.PaintScale.API
 
                 // Blocks on the async call; ConfigureAwait(false) keeps the continuation off any
                 // captured context, so blocking on a UI thread does not wait on itself.
-                var result = _client.GetAsync(url).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter().GetResult();
-                if (result.StatusCode == HttpStatusCode.OK)
+                using var result = _client.GetAsync(url).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter().GetResult();
+                if (result.StatusCode == HttpStatusCode.OK || result.StatusCode == HttpStatusCode.NoContent)
                 {
                     var retrievedData = GetStringContent(result);
-                    // An OK body that is the literal null, or an object ending in an empty array,
-                    // counts as no data rather than data.
+                    // No content, or an OK body that is the literal null or an object ending in an
+                    // empty array, counts as no data rather than data.
                     if (result.StatusCode == HttpStatusCode.NoContent || NoData(retrievedData))
                     {
                         _logger.WriteLine($"No data available: {url}");
@@ -76,8 +77,8 @@ namespace MITEVEX.PaintScale.API
                 }
             }
 
-            // Reached only when all five attempts returned a status other than OK or Unauthorized;
-            // the caller sees the same result as for an empty read.
+            // Reached only when all five attempts returned a status other than OK, No Content or
+            // Unauthorized; the caller sees the same result as for an empty read.
             _logger.WriteLine("Max Retries Exceeded");
             return new RetrieveResult(WebResult.NoDataAvailable);
         }
