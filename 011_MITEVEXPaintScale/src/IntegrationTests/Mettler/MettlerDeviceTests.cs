@@ -62,7 +62,7 @@ namespace MITEVEX.PaintScale.IntegrationTests.Mettler
             var expectedStatusParams = new[] { "1234567890" };
             var keyPresses = new BlockingCollection<KeyPress>();
 
-            var worker = new MettlerDevice(commands, responses, keyPresses, port);
+            using var worker = new MettlerDevice(commands, responses, keyPresses, port);
             var response = worker.WriteResponse(command, expectedResponses);
 
             Assert.NotNull(responses);

@@ -61,9 +61,11 @@ namespace MITEVEX.PaintScale.IntegrationTests.Mettler
             }
             catch
             {
-                // Assert failures inside the try are exceptions too, so a failed reply check also
-                // lands here and is reported with the port message.
-                Assert.Fail("Could not open Serial Port");
+                // Only a port that did not open is reported with the port message; a failed reply
+                // check or device call keeps its own exception. TearDown does not run after a
+                // failed SetUp, so the port is closed here.
+                if (!_serialPort.IsOpen) Assert.Fail("Could not open Serial Port");
+                _serialPort.Close();
                 throw;
             }
         }
