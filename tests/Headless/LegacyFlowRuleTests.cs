@@ -341,6 +341,24 @@ namespace MITEVEX.PaintScale.Tests.Headless
         }
 
         [Test]
+        public void CustomerInfoMenu_AKeyPressedAsTheFirstEntryShows_IsNotLost()
+        {
+            var (dispatcher, _, _) = Dispatcher();
+            var sender = Substitute.For<IScaleCommandSender>();
+            sender.When(s => s.HandleMettlerCommands(CommandType.DisplayText, "ACME")).Do(_ => dispatcher.Dispatch(null, "K C 4"));
+            var builder = Substitute.For<ICustomerInfoMenuItemsBuilder>();
+            var main = Substitute.For<IMainDisplayHandler>();
+            new CustomerInfoDisplayHandler(builder, sender, dispatcher, main);
+            var menu = new LinkedList<IMenuItem>(new IMenuItem[] { new CustomerInfoBatchCount { DisplayName = "ACME", CustomerInfo = "ACME" } });
+
+            var choosing = Task.Run(() => builder.CustomerInfoMenuItemsAvailable += Raise.Event<EventHandler<LinkedList<IMenuItem>>>(builder, menu));
+
+            Assert.That(choosing.Wait(3000), Is.True);
+            Assert.That(SpinWait.SpinUntil(() => main.ReceivedCalls().Any(c => c.GetMethodInfo().Name == "StartDisplayForCustomerInfo"), 3000), Is.True);
+            main.Received(1).StartDisplayForCustomerInfo("ACME");
+        }
+
+        [Test]
         public void MainDisplay_NavigatesTheMenu_SelectsABatch_SleepsAndWakes()
         {
             var cache = Substitute.For<IApplicationCache>();
