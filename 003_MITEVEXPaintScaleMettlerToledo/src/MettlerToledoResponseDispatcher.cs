@@ -8,6 +8,7 @@
  * Dispatch.
  */
 using System;
+using System.Globalization;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MettlerToledo.MettlerToledoCommands;
 
@@ -88,10 +89,10 @@ namespace MITEVEX.PaintScale.MettlerToledo
                 case ResponseType.StableWeightValueReceived:
                     // The cast relies on FromString returning a MettlerToledoWeightValue for this
                     // type; any other object throws InvalidCastException. The format keeps up to
-                    // two decimals in the current culture, so 3.14159 becomes "3.14" and 7 becomes
-                    // "7".
+                    // two decimals in the invariant culture that its listeners parse with, so
+                    // 3.14159 becomes "3.14" and 7 becomes "7".
                     var stableWeightResponse = (MettlerToledoWeightValue)mtResponse;
-                    OnStableWeightReceived(string.Format("{0:0.##}", stableWeightResponse.Value));
+                    OnStableWeightReceived(string.Format(CultureInfo.InvariantCulture, "{0:0.##}", stableWeightResponse.Value));
                     break;
                 // Moving, overloaded, underloaded and rejected stable-weight replies all raise the
                 // same unstable event, so subscribers get one signal for any reading they cannot
@@ -110,7 +111,7 @@ namespace MITEVEX.PaintScale.MettlerToledo
                     break;
                 case ResponseType.TareWeightValueReceived:
                     var tareWeightResponse = (MettlerToledoWeightValue) mtResponse;
-                    OnTareWeightReceived(string.Format("{0:0.##}", tareWeightResponse.Value));
+                    OnTareWeightReceived(string.Format(CultureInfo.InvariantCulture, "{0:0.##}", tareWeightResponse.Value));
                     break;
                 case ResponseType.KeyRelease:
                     var releasedKey = (MettlerToledoKeyPress)mtResponse;

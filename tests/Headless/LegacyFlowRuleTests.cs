@@ -302,18 +302,19 @@ namespace MITEVEX.PaintScale.Tests.Headless
         }
     
         [Test]
-        public void PourIngredient_PresetsTheTareWithAPoint_WhateverTheMachinesCulture()
+        public void PourIngredient_PresetsAndReadsWeightsWithAPoint_WhateverTheMachinesCulture()
         {
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                var bench = new PourBench("0.00");
+                var bench = new PourBench("-1.50");
                 bench.Payload.CumulativeTareValue = 300.5m;
                 var pouring = bench.Run();
                 Assert.That(SpinWait.SpinUntil(() => bench.Sender.ReceivedCalls().Any(c => c.GetArguments().Contains("340.5")), 3000), Is.True, "tare preset 340.5");
                 bench.PressWhenShown("Red", 7);
                 Assert.That(pouring.Wait(5000), Is.True);
+                Assert.That(bench.Ingredient.ActualAmountInGrams, Is.EqualTo(38.5m), "the scale's -1.50 read back");
             }
             finally
             {
