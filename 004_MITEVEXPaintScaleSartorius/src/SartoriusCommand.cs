@@ -10,9 +10,6 @@ namespace MITEVEX.PaintScale.Sartorius
         public SartoriusCommand(string commandText)
         {
             Command = commandText;
-            base.Command = commandText;
         }
-
-        public string Command { get; }
     }
 }
