@@ -35,7 +35,7 @@ namespace MITEVEX.PaintScale.MettlerToledo
         public event Action TextDisplayed;
         public event Action SecondaryTextDisplayed;
         public event Action DisplayingWeight;
-        public event Action ManualModeTarePresed;
+        public event Action ManualModeTarePressed;
         public event Action ManualModeEscapePressed; 
 
         public MettlerToledoResponseDispatcher(IApplicationCache applicationCache, ILogger logger)
@@ -164,11 +164,11 @@ namespace MITEVEX.PaintScale.MettlerToledo
         }
 
         /// <summary>
-        /// Only the manual-mode Tare key release calls this, and it raises ManualModeTarePresed.
+        /// Only the manual-mode Tare key release calls this, and it raises ManualModeTarePressed.
         /// </summary>
         private void OnTareReceived()
         {
-            ManualModeTarePresed?.Invoke();
+            ManualModeTarePressed?.Invoke();
         }
 
         private void OnScaleResetReceived()

@@ -28,7 +28,7 @@ namespace MITEVEX.PaintScale
             _applicationCache = applicationCache;
             _commandSender = commandSender;
             _dispatcher = dispatcher;
-            _dispatcher.ManualModeTarePresed += TareWeight;
+            _dispatcher.ManualModeTarePressed += TareWeight;
             _dispatcher.ManualModeEscapePressed += ExitManualMode;
         }
 

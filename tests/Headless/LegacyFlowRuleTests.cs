@@ -66,7 +66,7 @@ namespace MITEVEX.PaintScale.Tests.Headless
             cache.ManualMode.Returns(true);
             var heard = new List<string>();
             dispatcher.ManualModeEscapePressed += () => heard.Add("escape");
-            dispatcher.ManualModeTarePresed += () => heard.Add("tare");
+            dispatcher.ManualModeTarePressed += () => heard.Add("tare");
             dispatcher.KeyPressed += (_, key) => heard.Add("key " + key);
             dispatcher.StableWeightReceived += (_, weight) => heard.Add("weight " + weight);
 

@@ -25,7 +25,7 @@ namespace MITEVEX.PaintScale.Interfaces
 
         event Action DisplayingWeight;
 
-        event Action ManualModeTarePresed;
+        event Action ManualModeTarePressed;
 
         event Action ManualModeEscapePressed;
 
