@@ -102,7 +102,7 @@ namespace MITEVEX.PaintScale.MettlerToledo
         /// Runs on whatever thread raises KeyPressed on the dispatcher. Only Continue and Tare act;
         /// other keys are ignored.
         /// </summary>
-        private void HandleRegistrationKeyPress(object r, ScaleKeyPress key)
+        private void HandleRegistrationKeyPress(object sender, ScaleKeyPress key)
         {
             switch (key)
             {
