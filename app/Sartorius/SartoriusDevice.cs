@@ -101,7 +101,7 @@ namespace MITEVEX.PaintScale.Sartorius
                 var gotItem = _pendingWriteCommands.TryDequeue(out commandToSend);
                 if (gotItem)
                 {
-                    var results = _wrapper.Write(Handle, (commandToSend as SartoriusCommand).Command);
+                    var results = _wrapper.Write(Handle, commandToSend.Command);
                     var response = new SartoriusScaleResponse(results);
 
                     // Error or empty replies are only logged; they are still stored and returned
