@@ -67,12 +67,11 @@ namespace MITEVEX.PaintScale.Starter
             // if new workflow state is available, then proceed
             if (_appCache.ScaleDeviceState != null)
             {
-                // Both objects must also implement IWorkflow, or the casts throw
-                // InvalidCastException; the registration workflow's Start is called before the
-                // batch workflow's, and both get the same token.
+                // The registration workflow's Start is called before the batch workflow's, and
+                // both get the same token.
                 System.Console.WriteLine("Registration New Flow");
-                ((IWorkflow)_registrationWorkflow).Start(_appCache.ScaleDeviceState.ScaleClient, token);
-                ((IWorkflow)_newBatchWorkflow).Start(_appCache.ScaleDeviceState.ScaleClient, token);
+                _registrationWorkflow.Start(_appCache.ScaleDeviceState.ScaleClient, token);
+                _newBatchWorkflow.Start(_appCache.ScaleDeviceState.ScaleClient, token);
                 return;
             }
 
