@@ -23,7 +23,7 @@ namespace MITEVEX.PaintScale.Commands
 			Batch = batch;
 			_ingredients = new LinkedList<Ingredient>(Batch.Ingredients);
 		    // 0.0 with one decimal place, so the tare value starts at zero.
-		    CumulativeTareValue = new decimal(0, 0, 0, false, 1);
+		    CumulativeTareValue = 0.0m;
 			_excludeIngredients = new List<Ingredient>();
 		}
 		/// <summary>
@@ -36,7 +36,7 @@ namespace MITEVEX.PaintScale.Commands
 		{
 			if (CurrentIngredient == null)
 			{
-				CurrentIngredient = _ingredients.First(); ;
+				CurrentIngredient = _ingredients.First();
 			}
 			else
 			{

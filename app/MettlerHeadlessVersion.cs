@@ -20,7 +20,7 @@ namespace MITEVEX.PaintScale {
             _fileManager = fileManager;
         }
 
-        public bool Probe(string path, ILogger _logger)
+        public bool Probe(string path, ILogger logger)
         {
             var bootConfigFileName = ConfigurationManager.AppSettings["BootConfigFile"];
             var parentDirectory = _directoryManager.GetParent(path);
@@ -31,23 +31,23 @@ namespace MITEVEX.PaintScale {
             if (string.IsNullOrEmpty(version)) { return false;}
             var dirs = _directoryManager.GetDirectories(path, directoryMask);
 
-            _logger.WriteLine("*** Looking for Mettler Headless version {0} in {1} ***", version, path);
+            logger.WriteLine("*** Looking for Mettler Headless version {0} in {1} ***", version, path);
             foreach (var dir in dirs)
             {
-                _logger.WriteLine("{0,-25} {1,25}", dir.FullName, dir.LastWriteTime);
+                logger.WriteLine("{0,-25} {1,25}", dir.FullName, dir.LastWriteTime);
                 // This is a substring test on the full path, so version 2.1 also matches app-2.10.
                 // The first hit in listing order wins.
                 if (dir.FullName.Contains(version))
                 {
-                    _logger.WriteLine("*** Mettler headless release version found.*** ");
+                    logger.WriteLine("*** Mettler headless release version found.*** ");
                     if (parentDirectory != null)
                     {
-                        _logger.WriteLine("***  Creating a boot config detection file in {0}  ***", parentDirectory.FullName + "\\" + bootConfigFileName);
+                        logger.WriteLine("***  Creating a boot config detection file in {0}  ***", parentDirectory.FullName + "\\" + bootConfigFileName);
                         _fileManager.Create(Path.Combine(parentDirectory.FullName, bootConfigFileName));
                     }
                     else
                     {
-                        _logger.WriteLine("***  Failed creating a boot config detection file ***");
+                        logger.WriteLine("***  Failed creating a boot config detection file ***");
                     }
                     // Returns true once a match is seen, even when there is no parent and no file
                     // was created.
@@ -55,7 +55,7 @@ namespace MITEVEX.PaintScale {
                 }
             }
 
-            _logger.WriteLine("*** No Mettler headless release version found. ***");
+            logger.WriteLine("*** No Mettler headless release version found. ***");
             return false;
         }
     }

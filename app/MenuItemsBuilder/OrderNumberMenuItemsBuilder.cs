@@ -43,8 +43,8 @@ namespace MITEVEX.PaintScale.MenuItemsBuilder
             // For example, orders with 4 and 1 open batches give an all-orders entry with 5,
             // followed by entries labelled "number (4)" and "number (1)" in the order the
             // deserializer returned them.
-            var allCommandCount = orderNumberBatchCounts.Select(b => b.OpenBatchCount).Sum();
-            returningOrderNumberMenuItems.AddFirst(new AllOrderNumbers(allCommandCount));
+            var allBatchCount = orderNumberBatchCounts.Select(b => b.OpenBatchCount).Sum();
+            returningOrderNumberMenuItems.AddFirst(new AllOrderNumbers(allBatchCount));
 
             OrderNumberMenuItemsAvailable?.Invoke(this, returningOrderNumberMenuItems);
         }

@@ -41,7 +41,7 @@ public class BatchWorkflowFacade : IBatchWorkflowFacade, IUserEventsFacade
         while (!_applicationCache.AreListenersReady())
         {
             Console.WriteLine("Scale Not Ready. Sleeping.");
-            global::System.Threading.Thread.Sleep(10);
+            System.Threading.Thread.Sleep(10);
         }
         // Null before any adapter is added, in which case only the desktop interface receives the
         // event.

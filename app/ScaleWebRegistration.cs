@@ -123,13 +123,13 @@ namespace MITEVEX.PaintScale
         {
             // The sender may not be an IUserInterface, in which case the log records a null
             // source.
-            var udpClient = sender as IUserInterface;
-            _logger.WriteLine(Resources.ProcessingRegistration, udpClient?.ClientSource);
+            var client = sender as IUserInterface;
+            _logger.WriteLine(Resources.ProcessingRegistration, client?.ClientSource);
 
             // Other command types are only logged.
             if (command is CheckRegistrationCompletedCommand)
             {
-                HandleCheckRegistrationCompletedCommand(udpClient);
+                HandleCheckRegistrationCompletedCommand(client);
                 return;
             }
         }

@@ -39,10 +39,10 @@ namespace MITEVEX.PaintScale.MenuItemsBuilder
             userMenuItems = userBatchCounts.Select(MapUserBatchCountToMenuItem()).ToList();
 
             var returningUserMenuItems = new LinkedList<IMenuItem>(userMenuItems);
-            var allCommandCount = userBatchCounts.Select(b => b.OpenBatchCount).Sum();
+            var allBatchCount = userBatchCounts.Select(b => b.OpenBatchCount).Sum();
             // The all-users entry goes ahead of the users; for example, 2 and 0 open batches give
             // a total of 2.
-            returningUserMenuItems.AddFirst(new AllUsers(allCommandCount));
+            returningUserMenuItems.AddFirst(new AllUsers(allBatchCount));
 
             UserMenuItemsAvailable?.Invoke(this, returningUserMenuItems);
         }

@@ -62,11 +62,11 @@ namespace MITEVEX.PaintScale.Commands
         /// </summary>
         public IBatchFlowCommand CreateRecalculatedWorkflow(ICommandPayload commandPayload, Action onBatchCompleted = null)
         {
-			var exludedIngredients = ExcludeIngredients(commandPayload);
-			commandPayload.ResetForRecalc(exludedIngredients);
+			var excludedIngredients = ExcludeIngredients(commandPayload);
+			commandPayload.ResetForRecalc(excludedIngredients);
 			IBatchFlowCommand command = new BatchResultCommand(_commandSender, _dispatcher, _logger, _completedBatchesQueue);
 			command.BatchCompleted += onBatchCompleted;
-			for (var i = 0; i < commandPayload.Batch.Ingredients.Count() - exludedIngredients.Count(); i++)
+			for (var i = 0; i < commandPayload.Batch.Ingredients.Count() - excludedIngredients.Count(); i++)
 			{
 				command = AddPourIngredientCommand(command);
 			}
@@ -84,21 +84,17 @@ namespace MITEVEX.PaintScale.Commands
         /// </summary>
         private IBatchFlowCommand AddPlaceContainerCommand(IBatchFlowCommand command)
 	    {
-            var saveCommand = command;
-            command = new PlaceContainerCommand(_commandSender, _dispatcher, _logger)
+            return new PlaceContainerCommand(_commandSender, _dispatcher, _logger)
             {
-                NextCommand = saveCommand
+                NextCommand = command
             };
-            return command;
         }
         private IBatchFlowCommand AddPourIngredientCommand(IBatchFlowCommand command)
 		{
-			var saveCommand = command;
-            command = new PourIngredientCommand(_commandSender, _dispatcher, _logger, _recalcHandler, _confirmationManager, _weightRetriever, _tareWeightSetter)
+            return new PourIngredientCommand(_commandSender, _dispatcher, _logger, _recalcHandler, _confirmationManager, _weightRetriever, _tareWeightSetter)
             {
-                NextCommand = saveCommand
+                NextCommand = command
             };
-			return command;
 		}
 	    private static void ExcludeIngredientsWithZeroRemainingAmounts(ICommandPayload commandPayload, List<Ingredient> excludedIngredients)
 	    {
@@ -112,7 +108,7 @@ namespace MITEVEX.PaintScale.Commands
 	    /// </summary>
 	    private static bool ValueIsOutOfPrecision(Ingredient ingredient)
 	    {
-	        return decimal.Zero <= Math.Abs(ingredient.RemainingAmountInGrams) && Math.Abs(ingredient.RemainingAmountInGrams) < new decimal(1, 0, 0, false, 2);
+	        return decimal.Zero <= Math.Abs(ingredient.RemainingAmountInGrams) && Math.Abs(ingredient.RemainingAmountInGrams) < 0.01m;
 	    }
 	}
 }

@@ -69,8 +69,8 @@ namespace MITEVEX.PaintScale
                     _ =>
                     {
                         _logger.WriteLine("Stopping the other running Headless Scale Client processes");
-                        var isexist = StopAllOtherProcesses();
-                        _logger.WriteLine(isexist
+                        var anyStopped = StopAllOtherProcesses();
+                        _logger.WriteLine(anyStopped
                             ? "Stopped the other running Headless Scale Client processes"
                             : "No other running Headless Scale Client processes were found");
                         _logger.WriteLine(
@@ -125,7 +125,7 @@ namespace MITEVEX.PaintScale
         /// </summary>
         private static bool StopAllOtherProcesses()
         {
-            var isexists = false;
+            var anyStopped = false;
             var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
             foreach (var otherProcess in System.Diagnostics.Process.GetProcessesByName(currentProcess.ProcessName))
             {
@@ -135,10 +135,10 @@ namespace MITEVEX.PaintScale
                 }
 
                 otherProcess.Kill();
-                isexists = true;
+                anyStopped = true;
             }
 
-            return isexists;
+            return anyStopped;
         }
 
         /// <summary>
@@ -149,14 +149,14 @@ namespace MITEVEX.PaintScale
         private static void CreateAndRunSquirrelCleanerBatFileOnMachine(string rootAppDirectory)
         {
             var processId = System.Diagnostics.Process.GetCurrentProcess().Id;
-            var bytes =
+            var batFileContent =
                 string.Format(Resources.KillProcessBatchFileContent, processId, rootAppDirectory);
-            var squirrelClenerFileLoc = Path.GetTempPath();
-            var squirrelCleanerName = Path.Combine(squirrelClenerFileLoc, "squirrel_cleaner.bat");
-            File.WriteAllText(squirrelCleanerName, bytes, System.Text.Encoding.ASCII);
+            var squirrelCleanerFileLocation = Path.GetTempPath();
+            var squirrelCleanerName = Path.Combine(squirrelCleanerFileLocation, "squirrel_cleaner.bat");
+            File.WriteAllText(squirrelCleanerName, batFileContent, System.Text.Encoding.ASCII);
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
             {
-                WorkingDirectory = squirrelClenerFileLoc,
+                WorkingDirectory = squirrelCleanerFileLocation,
                 FileName = squirrelCleanerName,
                 CreateNoWindow = true
             });

@@ -29,7 +29,7 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// Holds the order-number entries for the current session; the displayed entry is always
         /// one of its nodes.
         /// </summary>
-        private LinkedList<IMenuItem> _userMenuItems;   
+        private LinkedList<IMenuItem> _orderNumberMenuItems;   
         private IMenuItem _currentOrderNumberMenuItem;       
         private readonly IMainDisplayHandler _mainDisplayHandler;              
         public OrderNumberDisplayHandler(IOrderNumberMenuItemsBuilder orderNumberMenuItemsBuilder, IScaleCommandSender commandSender, IScaleResponseDispatcher dispatcher,
@@ -46,12 +46,12 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         /// before the first display lets a key pressed right after the menu appears reach this
         /// handler.
         /// </summary>
-        private void OnOrderNumberMenuItemsAvailable(object sender, LinkedList<IMenuItem> userMenuItems)
+        private void OnOrderNumberMenuItemsAvailable(object sender, LinkedList<IMenuItem> orderNumberMenuItems)
         {
             _waitForOrderNumberSelection = true;
             SetupEvents();
-            _userMenuItems = userMenuItems;
-            _currentOrderNumberMenuItem = _userMenuItems.First.Value;          
+            _orderNumberMenuItems = orderNumberMenuItems;
+            _currentOrderNumberMenuItem = _orderNumberMenuItems.First.Value;          
             DisplayMenu();                     
             WaitForOrderNumberSelection();
             TearDownEvents();
@@ -122,16 +122,16 @@ namespace MITEVEX.PaintScale.DisplayHandlers
         {
             if (key == ScaleKeyPress.Previous)
             {
-                if (_userMenuItems.Find(_currentOrderNumberMenuItem).Previous != null)
+                if (_orderNumberMenuItems.Find(_currentOrderNumberMenuItem).Previous != null)
                 {
-                    _currentOrderNumberMenuItem = _userMenuItems.Find(_currentOrderNumberMenuItem).Previous.Value;                   
+                    _currentOrderNumberMenuItem = _orderNumberMenuItems.Find(_currentOrderNumberMenuItem).Previous.Value;                   
                 }
 
             }
             else if (key == ScaleKeyPress.Next)
             {
-                if (_userMenuItems.Find(_currentOrderNumberMenuItem).Next != null)                {
-                    _currentOrderNumberMenuItem = _userMenuItems.Find(_currentOrderNumberMenuItem).Next.Value;                    
+                if (_orderNumberMenuItems.Find(_currentOrderNumberMenuItem).Next != null)                {
+                    _currentOrderNumberMenuItem = _orderNumberMenuItems.Find(_currentOrderNumberMenuItem).Next.Value;                    
                 }                
             }
             DisplayMenu();

@@ -100,7 +100,7 @@ public class MainDisplayHandler : IMainDisplayHandler
 
     private void SetupEvents()
     {
-        _batchRetriever.RetryingGetBatches += OnRetryingGetDatas;
+        _batchRetriever.RetryingGetBatches += OnRetryingGetBatches;
         _batchRetriever.Unauthorized += OnUnauthorized;
         _mainMenuItemsBuilder.MenuItemsAvailable += OnMainMenuItemsAvailable;
         _scaleSleepTimer.Sleep += OnScaleSleep;
@@ -253,7 +253,7 @@ public class MainDisplayHandler : IMainDisplayHandler
         SignalCommandFinishedProcessing();
     }
 
-    private void OnRetryingGetDatas()
+    private void OnRetryingGetBatches()
     {
         _commandSender.HandleMettlerCommands(MettlerToledoCommands.CommandType.BoxFlash,
             Resources.RetryingGetBatchesIndicator);
@@ -449,14 +449,13 @@ public class MainDisplayHandler : IMainDisplayHandler
             // the loop waits until SignalCommandFinishedProcessing is called elsewhere.
             if (BatchSelected is null)
                 return;
-            await Task.Run(() => { BatchSelected(this, selectedMenuItem as Batch); });
+            await Task.Run(() => { BatchSelected(this, batch); });
         }
     }
 
     private void EnterManualMode()
     {
-        Action signalCommand = SignalCommandFinishedProcessing;
-        _manualModeHandler.EnterManualMode(signalCommand);
+        _manualModeHandler.EnterManualMode(SignalCommandFinishedProcessing);
     }
     
     private void DoUserSelection()

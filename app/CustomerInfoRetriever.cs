@@ -57,7 +57,7 @@ namespace MITEVEX.PaintScale
         {
             var result = GetCustomerInfo();
             // Blank results, including failures, raise no event.
-            if (string.IsNullOrWhiteSpace((result)))
+            if (string.IsNullOrWhiteSpace(result))
                 return;
             CustomerInfoAvailable?.Invoke(this, result);
         }

@@ -115,9 +115,9 @@ namespace MITEVEX.PaintScale.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Command recieved from Web API.
         /// </summary>
-        public static string CommandRecievedFrom {
+        public static string CommandReceivedFrom {
             get {
-                return ResourceManager.GetString("CommandRecievedFrom", resourceCulture);
+                return ResourceManager.GetString("CommandReceivedFrom", resourceCulture);
             }
         }
         
@@ -350,9 +350,9 @@ namespace MITEVEX.PaintScale.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Registration failed, No registration code found..
         /// </summary>
-        public static string RegistratioFailedNoRegCode {
+        public static string RegistrationFailedNoRegCode {
             get {
-                return ResourceManager.GetString("RegistratioFailedNoRegCode", resourceCulture);
+                return ResourceManager.GetString("RegistrationFailedNoRegCode", resourceCulture);
             }
         }
         

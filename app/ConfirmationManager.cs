@@ -16,7 +16,6 @@ namespace MITEVEX.PaintScale
         private readonly IScaleCommandSender _commandSender;
         private readonly IScaleResponseDispatcher _dispatcher;
         private bool _confirmed;
-        private string _string;
         private Confirm _confirmResult;
 
         public ConfirmationManager(IScaleCommandSender commandSender, IScaleResponseDispatcher dispatcher)

@@ -39,8 +39,8 @@ namespace MITEVEX.PaintScale.MenuItemsBuilder
             var returningCustomerInfoMenuItems = new LinkedList<IMenuItem>(_customerInfoMenuItems);
             // The all-customers count is the sum of the per-customer counts; for example, 3 and 2
             // give 5. An empty list sums to 0 and still gets the all entry.
-            var allCommandCount = customerInfoBatchCounts.Select(b => b.OpenBatchCount).Sum();
-            returningCustomerInfoMenuItems.AddFirst(new AllCustomerInfo(allCommandCount));
+            var allBatchCount = customerInfoBatchCounts.Select(b => b.OpenBatchCount).Sum();
+            returningCustomerInfoMenuItems.AddFirst(new AllCustomerInfo(allBatchCount));
 
 
             CustomerInfoMenuItemsAvailable?.Invoke(this, returningCustomerInfoMenuItems);
