@@ -32,7 +32,7 @@ namespace MITEVEX.PaintScale.Workflows
         /// and actual 50.6 give 0.6 / 50 = 0.012 &gt; 0.01, so true; actual 50.4 gives 0.008, so
         /// false.
         /// </summary>
-        private static bool AmountPouredDifferenceOverThreshold(this Ingredient ingredient, decimal threshold = (decimal).01)
+        private static bool AmountPouredDifferenceOverThreshold(this Ingredient ingredient, decimal threshold = 0.01m)
         {
             decimal difference = Math.Abs((ingredient.ActualAmountInGrams ?? decimal.Zero) - (ingredient.NewTargetAmountInGrams ?? ingredient.TargetAmountInGrams).RoundDecimal());
             if ((ingredient.NewTargetAmountInGrams ?? ingredient.TargetAmountInGrams).RoundDecimal() == decimal.Zero)
@@ -54,7 +54,7 @@ namespace MITEVEX.PaintScale.Workflows
 
             // A pour within 1% of the current target on either side is complete; outside that, its
             // direction decides the result.
-            if (!ingredient.AmountPouredDifferenceOverThreshold((decimal).01))
+            if (!ingredient.AmountPouredDifferenceOverThreshold(0.01m))
             {
                 return IngredientPourResult.PourComplete;
             }
@@ -88,7 +88,7 @@ namespace MITEVEX.PaintScale.Workflows
         /// Uses original targets: container 300, targets 50 and 20 and factor 1.1 give 300 + 77 =
         /// 377.
         /// </summary>
-        public static decimal GetExpectedRecalulatedBatchTotal(this Batch batch, decimal containerWeight = 0)
+        public static decimal GetExpectedRecalculatedBatchTotal(this Batch batch, decimal containerWeight = 0)
         {
             var factor = batch.GetLargestOverpourFactor().Factor;
             return containerWeight + batch.Ingredients.Sum(ingredient => ingredient.TargetAmountInGrams * factor );

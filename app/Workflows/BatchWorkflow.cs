@@ -99,13 +99,13 @@ namespace MITEVEX.PaintScale.Workflows
                 case AbortBatchCommand abortCommand:
                     return HandleBatchAborted(abortCommand);
                 case UnderpourConfirmCommand underpourConfirmCommand:
-                    return UnderpourConfirmCommand(underpourConfirmCommand);
+                    return HandleUnderpourConfirm(underpourConfirmCommand);
                 default:
                     return new BatchRequestedComplete();
             }
         }
 
-        private IBatchEvent UnderpourConfirmCommand(UnderpourConfirmCommand underpourConfirmCommand)
+        private IBatchEvent HandleUnderpourConfirm(UnderpourConfirmCommand underpourConfirmCommand)
         {
             return new UnderpourConfirmEvent(underpourConfirmCommand.BatchId);
         }
@@ -278,13 +278,12 @@ namespace MITEVEX.PaintScale.Workflows
                 // Blocks until the mix loop ends, and its final event (closed, aborted or
                 // mix-later) becomes the outer loop's next event. A cancelled task surfaces as an
                 // OperationCanceledException and falls back to BatchRequestedComplete.
-                var awaitable = _batchMixTask.GetAwaiter();
-                return awaitable.GetResult();
+                return _batchMixTask.GetAwaiter().GetResult();
             }
-            catch (OperationCanceledException bad)
+            catch (OperationCanceledException exception)
             {
                 _logger.WriteLine("Error during batch {0}", data.Data.Id);
-                _logger.LogError(bad);
+                _logger.LogError(exception);
                 return new BatchRequestedComplete();
             }
         }
@@ -293,7 +292,7 @@ namespace MITEVEX.PaintScale.Workflows
         /// <summary>
         /// On the first call a tare captures the container; on later calls it confirms a pour.
         /// </summary>
-        private IBatchEvent HandleTareWeight(TareWeightCommand b)
+        private IBatchEvent HandleTareWeight(TareWeightCommand tareWeightCommand)
         {
             if (!_placeContainerCalled)
             {
@@ -315,7 +314,7 @@ namespace MITEVEX.PaintScale.Workflows
 
             // Projects the final weight: unpoured ingredients count at their target, and poured
             // ones at their actual plus what is still to pour.
-            var weightToBeAdded = (decimal?) _containerWeight + _batch.Ingredients.Sum(i => (i.ActualAmountInGrams == null
+            var weightToBeAdded = _containerWeight + _batch.Ingredients.Sum(i => (i.ActualAmountInGrams == null
                 ? i.TargetAmountInGrams
                 : i.ActualAmountInGrams + i.ToPourInGrams));
             if (weightToBeAdded > _interfaceFacade.MaxWeight())
@@ -343,7 +342,7 @@ namespace MITEVEX.PaintScale.Workflows
                 case IngredientPourResult.Overpoured:
                     // Before a rescale is offered, the projected rescaled total including the
                     // container is compared with the fixed value 7500.
-                    if (_batch.GetExpectedRecalulatedBatchTotal(_containerWeight) > 7500)
+                    if (_batch.GetExpectedRecalculatedBatchTotal(_containerWeight) > 7500)
                     {
                         return new OverpourRecalculationOutOfRangeEvent(_batch.Id, _batch.RepairOrderNumber, _currentIngredientPlace, _batch.Ingredients);
                     }
@@ -454,7 +453,6 @@ namespace MITEVEX.PaintScale.Workflows
             {
                 MoveToNextIngredient();
             }
-            return;
         }
 
         private void SendBatchInProgressToMosaicAndMaybePrint()
@@ -470,7 +468,7 @@ namespace MITEVEX.PaintScale.Workflows
             _placeContainerCalled = false;
             _currentIngredient = null;
             _currentIngredientPlace = 0;
-            _containerWeight = new decimal();
+            _containerWeight = decimal.Zero;
             _batchJobToken.Cancel();
             _interfaceFacade.ResetScaleDisplay();
         }
