@@ -70,7 +70,7 @@ namespace MITEVEX.PaintScale.UIClient.Device
                             break;
                         }
 
-                        if (command is GetScaleStatusCommand isCatchupCommand)
+                        if (command is GetScaleStatusCommand)
                         {
                             FireAndForgetEvent(_deviceState.ScaleStatus);
                             continue;

@@ -24,12 +24,12 @@ namespace MITEVEX.PaintScale.UIClient.IPC
         public const string PipeName = "TrayStream";
         public BlockingCollection<Message> ServerReader { get; } = new BlockingCollection<Message>();
         private NamedPipeServerStream _server;
-        private Task _ReaderServiceTask;
+        private Task _readerServiceTask;
         private readonly CancellationTokenSource _listenCancellation = new CancellationTokenSource();
 
         public UiNamedPipeServer()
         {
-            _ReaderServiceTask = Task.Run(() => ListenInBackgroundAsync(_listenCancellation.Token));
+            _readerServiceTask = Task.Run(() => ListenInBackgroundAsync(_listenCancellation.Token));
         }
 
         public void Write(Message messageToWrite)
@@ -42,8 +42,8 @@ namespace MITEVEX.PaintScale.UIClient.IPC
         {
             ServerReader.CompleteAdding();
             _listenCancellation.Cancel();
-            _ReaderServiceTask?.Wait();
-            _ReaderServiceTask?.Dispose();
+            _readerServiceTask?.Wait();
+            _readerServiceTask?.Dispose();
             _server?.Dispose();
 
         }
@@ -144,9 +144,9 @@ namespace MITEVEX.PaintScale.UIClient.IPC
 
         private void PushMessagesIntoBackgroundWorker(string meansDisconnect = "DISCONNECT")
         {
-            foreach (var m in MessageStringFromBuffer(_stringBuilder))
+            foreach (var messageString in MessageStringFromBuffer(_stringBuilder))
             {       
-                if (m.Equals(meansDisconnect, StringComparison.CurrentCultureIgnoreCase))
+                if (messageString.Equals(meansDisconnect, StringComparison.CurrentCultureIgnoreCase))
                 {
                     _output.Add(new Message { Payload = null, Type = meansDisconnect});
 
@@ -159,11 +159,11 @@ namespace MITEVEX.PaintScale.UIClient.IPC
                 Message message;
                 try
                 {
-                    message = JsonConvert.DeserializeObject<Message>(m);
+                    message = JsonConvert.DeserializeObject<Message>(messageString);
                 }
                 catch
                 {
-                    message = new Message { Payload = m, Type = "FailedToDeserializeMessage" };
+                    message = new Message { Payload = messageString, Type = "FailedToDeserializeMessage" };
                 }
                 _output.Add(message);
             }

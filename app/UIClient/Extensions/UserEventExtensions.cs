@@ -20,21 +20,21 @@ namespace MITEVEX.PaintScale.UIClient.Extensions
                  return new Message { Type = userEvent.GetType().Name, Payload = userEvent };
 
             // need to convert to JObject to merge CatchupEvent into above, so that props are sent to JS as expected by the UI
-            var jo = (JObject)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(userEvent.CatchupEvent));
-            if (jo == null)
+            var catchupEventObject = (JObject)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(userEvent.CatchupEvent));
+            if (catchupEventObject == null)
                 return new Message { Type = userEvent.GetType().Name, Payload = userEvent };
 
-            var obj = (JObject) JsonConvert.DeserializeObject(JsonConvert.SerializeObject(userEvent));
+            var statusObject = (JObject) JsonConvert.DeserializeObject(JsonConvert.SerializeObject(userEvent));
 
-            foreach (var prop in jo)
+            foreach (var prop in catchupEventObject)
             {
-                if (!obj.ContainsKey(prop.Key))
-                    obj.Add(prop.Key, prop.Value);
+                if (!statusObject.ContainsKey(prop.Key))
+                    statusObject.Add(prop.Key, prop.Value);
             }
 
-            obj.Add("WorkflowType", JToken.FromObject(userEvent.CatchupEvent.GetType().Name));
+            statusObject.Add("WorkflowType", JToken.FromObject(userEvent.CatchupEvent.GetType().Name));
 
-            return new Message { Type = userEvent.GetType().Name, Payload = obj };
+            return new Message { Type = userEvent.GetType().Name, Payload = statusObject };
         }
     }
 }
