@@ -61,12 +61,9 @@ namespace MITEVEX.PaintScale.Logger
             GetLogger("Event Log Listener").Error(ex);
         }
 
-        /// <summary>
-        /// The parameter supplies both logger names, whatever its wording.
-        /// </summary>
-        private static NLog.Logger GetLogger(string fileLogListener)
+        private static NLog.Logger GetLogger(string loggerName)
         {
-            return NLog.LogManager.GetLogger(fileLogListener);
+            return NLog.LogManager.GetLogger(loggerName);
         }
     }
 }
