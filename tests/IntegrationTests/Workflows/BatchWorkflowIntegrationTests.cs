@@ -40,7 +40,7 @@ namespace MITEVEX.PaintScale.IntegrationTests.Workflows
         }
 
         [Test]
-        public void Test_test_test()
+        public void Start_AgainstTheLiveService_RunsTheBatchWorkflow()
         {
             var dummyScaleDeviceState = Substitute.For<SartoriusDeviceState>();
             dummyScaleDeviceState.SerialNumber = ScaleSerialNumber;

@@ -23,7 +23,6 @@ namespace MITEVEX.PaintScale.IntegrationTests.Mettler
         [SetUp]
         public void SetupThePort()
         {
-            var names = SerialPort.GetPortNames();
             port = new SerialPort
             {
                 PortName = "COM3",
@@ -114,7 +113,7 @@ namespace MITEVEX.PaintScale.IntegrationTests.Mettler
         }
 
         [Test]
-        public void Test_Test_test()
+        public void WriteResponse_SetPointNetGrossUnitWeightAndTareQueries_AreAnswered()
         {
             var commands = new BlockingCollection<Command>(1);
             var responses = new BlockingCollection<Response>();
@@ -128,36 +127,36 @@ namespace MITEVEX.PaintScale.IntegrationTests.Mettler
                 // Sets the minimum and maximum with parameter 10. Setpoint-out-of-range, wrong
                 // syntax and command error are all accepted replies, and the assert below rules
                 // out only CommandError.
-                var response8 = worker.WriteResponse(new Command(CommandType.MaximumAndMinimum, "10"), new[]
+                var maxAndMinResponse = worker.WriteResponse(new Command(CommandType.MaximumAndMinimum, "10"), new[]
                 {
                     ResponseType.MaxAndMinSetPoints, ResponseType.SetPointOutOfRangeOrContinuousTimeOut,
                     ResponseType.WrongSyntax, ResponseType.CommandError
                 });
 
-                var response1 = worker.WriteResponse(new Command(CommandType.NetGrossQuery), new[]
+                var netGrossResponse = worker.WriteResponse(new Command(CommandType.NetGrossQuery), new[]
                 {
                     ResponseType.NetGross, ResponseType.NetGrossUnstable, ResponseType.CommandError
                 });
                 // decimal.Parse uses the current culture and throws if the first parameter is
                 // missing or not a number. That is the only check made on the net/gross reply. For
                 // a reading of 12.5, newMin becomes 22.5.
-                var p = decimal.Parse(response1.Params[0]);
-                var newMin = 10 + p;
+                var netGross = decimal.Parse(netGrossResponse.Params[0]);
+                var newMin = 10 + netGross;
 
-                var response3 = worker.WriteResponse(new Command(CommandType.UnitWeightQuery), new[]
+                var unitWeightResponse = worker.WriteResponse(new Command(CommandType.UnitWeightQuery), new[]
                 {
                     ResponseType.UnitWeight, ResponseType.ResultOfEvaluationNotAvailable,
                     ResponseType.ResultOfEvaluationNotAvailable, ResponseType.RequestIgnored
                 });
 
-                var response6 = worker.WriteResponse(new Command(CommandType.TareDeviceQuery), new[]
+                var tareDeviceResponse = worker.WriteResponse(new Command(CommandType.TareDeviceQuery), new[]
                     {ResponseType.TareDevice});
 
                 Assert.NotNull(responses);
                 // These asserts pass for any reply type other than CommandError.
-                Assert.AreNotEqual(response8.Type, ResponseType.CommandError);
-                Assert.AreNotEqual(response6.Type, ResponseType.CommandError);
-                Assert.AreNotEqual(response3.Type, ResponseType.CommandError);
+                Assert.AreNotEqual(maxAndMinResponse.Type, ResponseType.CommandError);
+                Assert.AreNotEqual(tareDeviceResponse.Type, ResponseType.CommandError);
+                Assert.AreNotEqual(unitWeightResponse.Type, ResponseType.CommandError);
             }
         }
     }
