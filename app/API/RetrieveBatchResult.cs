@@ -6,9 +6,9 @@ using MITEVEX.PaintScale.Domain;
 
 namespace MITEVEX.PaintScale.API
 {
-    public class RetreiveBatchResult
+    public class RetrieveBatchResult
     {
-        public RetreiveBatchResult(WebResult webResult, Batch data = null)
+        public RetrieveBatchResult(WebResult webResult, Batch data = null)
         {
             WebResult = webResult;
             Data = data;

@@ -111,8 +111,8 @@ namespace MITEVEX.PaintScale.API
 
         private static string GetStringContent(HttpResponseMessage result)
         {
-            var contentStream = result.Content.ReadAsByteArrayAsync().ConfigureAwait(continueOnCapturedContext: false).GetAwaiter().GetResult();
-            return Encoding.UTF8.GetString(contentStream);
+            var contentBytes = result.Content.ReadAsByteArrayAsync().ConfigureAwait(continueOnCapturedContext: false).GetAwaiter().GetResult();
+            return Encoding.UTF8.GetString(contentBytes);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace MITEVEX.PaintScale.API
         public PostResult PostBatch(Batch batch) =>
             _dataRetriever.PostData("/api/scaleservices/savebatchactuals", _jsonSerializerAdapter.Serialize(batch));
 
-        public RetreiveBatchResult TryGetBatchResult(int batchId)
+        public RetrieveBatchResult TryGetBatchResult(int batchId)
         {
             var getUrl = $"/api/scaleservices/getbatch?batchId={batchId}";
             var retrievedResult = _dataRetriever.Retrieve(getUrl);
@@ -43,7 +43,7 @@ namespace MITEVEX.PaintScale.API
             // retriever is passed through with no batch attached.
             if (retrievedResult.WebResult != WebResult.DataAvailable)
             {
-                return new RetreiveBatchResult(retrievedResult.WebResult);
+                return new RetrieveBatchResult(retrievedResult.WebResult);
             }
 
             try
@@ -59,13 +59,13 @@ namespace MITEVEX.PaintScale.API
                     ingredient.Index = counter++;
                 }
 
-                return new RetreiveBatchResult(retrievedResult.WebResult, completeBatch);
+                return new RetrieveBatchResult(retrievedResult.WebResult, completeBatch);
             }
             catch
             {
                 // Any exception from deserializing or numbering is reported as NoDataAvailable, so
                 // callers get a status instead of an exception for an unreadable body.
-                return new RetreiveBatchResult(WebResult.NoDataAvailable);
+                return new RetrieveBatchResult(WebResult.NoDataAvailable);
             }
         }
         public RetrieveResult GetBatch(int batchId)
@@ -91,7 +91,7 @@ namespace MITEVEX.PaintScale.API
 
     public interface IBatchClient
     {
-        RetreiveBatchResult TryGetBatchResult(int batchId);
+        RetrieveBatchResult TryGetBatchResult(int batchId);
         RetrieveResult GetPrintDetails(int batchId);
         PostResult PostBatch(Batch batch);
         RetrieveResult GetBatch(int batchId);
