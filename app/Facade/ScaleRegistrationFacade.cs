@@ -14,11 +14,11 @@ namespace MITEVEX.PaintScale.Facade;
 
 public class ScaleRegistrationFacade :  IScaleRegistrationFacade, IUserEventsFacade
 {
-    private readonly IMetterToldedoClient _scaleInterface;
+    private readonly IMettlerToledoClient _scaleInterface;
     private readonly ScaleLogger _logger;
     private readonly IDesktopInterface _scaleUiClient;
 
-    public ScaleRegistrationFacade(IMetterToldedoClient scaleInterface, IDesktopInterface scaleUiClient, ScaleLogger logger)
+    public ScaleRegistrationFacade(IMettlerToledoClient scaleInterface, IDesktopInterface scaleUiClient, ScaleLogger logger)
     {
         _scaleInterface = scaleInterface;
         _scaleUiClient = scaleUiClient;

@@ -128,7 +128,7 @@ namespace MITEVEX.PaintScale.Ioc
                 x.For<IScaleRegistrationFacade>().Use<ScaleRegistrationFacade>().Singleton();
                 x.For<IBatchWorkflowFacade>().Use<BatchWorkflowFacade>().Singleton();
 
-                x.For<IMetterToldedoClient>().Use<MettlerToledoClient>().Singleton();
+                x.For<IMettlerToledoClient>().Use<MettlerToledoClient>().Singleton();
                 x.For<IUiNamedPipeServer>().Use<UiNamedPipeServer>().Singleton();
                 x.For<IDesktopInterface>().Use<UiNamedPipeDevice>().Singleton();
                 x.For<IScaleWebRegistration>().Use<ScaleWebRegistration>().Singleton();

@@ -16,7 +16,7 @@ using MITEVEX.PaintScale.UserInterface;
 namespace MITEVEX.PaintScale.MettlerToledo
 {
     [Obsolete("Moving to new mettler client")]
-    public class MettlerToledoClient : IMetterToldedoClient, IUserInterface, ILegacyUserInterface
+    public class MettlerToledoClient : IMettlerToledoClient, IUserInterface, ILegacyUserInterface
     {
         private readonly IScaleResponseDispatcher _responseDispatcher;
         private readonly IScaleCommandSender _scaleCommandSender;

@@ -3,7 +3,7 @@
  */
 namespace MITEVEX.PaintScale.UserInterface
 {
-	public interface IMetterToldedoClient : IUserInterface, ILegacyUserInterface
+	public interface IMettlerToledoClient : IUserInterface, ILegacyUserInterface
 	{
 	}
 }
