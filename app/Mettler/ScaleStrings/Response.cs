@@ -21,7 +21,7 @@ namespace MITEVEX.PaintScale.Mettler.ScaleStrings
             var tokens = MettlerToledoResponseTokens.FromString(response);
             switch (tokens.Id)
             {
-                case ("Closed"):
+                case "Closed":
                     return new Response(ResponseType.Closed);
                 case "I4":
                     if (tokens.Status.Equals("A") == false) return Unknown();
@@ -186,7 +186,7 @@ namespace MITEVEX.PaintScale.Mettler.ScaleStrings
             public static MettlerToledoResponseTokens FromString(string response)
             {
                 var bits = response.Replace("\"", string.Empty).Split(' ').Where(
-                    part => { return !string.IsNullOrWhiteSpace(part); }).Select(part => { return part.Trim(); }).ToArray();
+                    part => !string.IsNullOrWhiteSpace(part)).Select(part => part.Trim()).ToArray();
 
                 var returnTokens = new MettlerToledoResponseTokens();
                 if (bits.Length >= 1) returnTokens.Id = bits[0];

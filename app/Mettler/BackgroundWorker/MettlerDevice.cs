@@ -103,8 +103,7 @@ namespace MITEVEX.PaintScale.Mettler.BackgroundWorker
 
                 if (expectedResponses.Contains(command.Response?.Type ?? ResponseType.Unknown))
                 {
-                    var returnValue = command.Response;
-                    return returnValue;
+                    return command.Response;
                 }
 
                 System.Console.WriteLine($@"Throwing Away Result {string.Join(",", command.Response?.Params ?? Enumerable.Empty<string>())} for command {command.ScaleString}");

@@ -32,9 +32,8 @@ namespace MITEVEX.PaintScale.Mettler.Screen
                         SendDisplayCommandToScale(currentDrawCommand);
                     }
 
-                    KeyPress response;
-                    if (!_mettlerDevice.KeyPresses.TryTake(out response, 250, token)) continue;
-                    var command = screenToDraw.HandleKeyPress(response.Key);
+                    if (!_mettlerDevice.KeyPresses.TryTake(out var keyPress, 250, token)) continue;
+                    var command = screenToDraw.HandleKeyPress(keyPress.Key);
                     if (!(command is DoNothingCommand)) return command;
                 }
                 return new DoNothingCommand();

@@ -149,8 +149,8 @@ namespace MITEVEX.PaintScale.Mettler.Screen
                 // The upper left key sends AbortBatchCommand with true and the upper right key
                 // sends it with false. The wording depends on the model.
                 case RequestAbortEvent e:
-                    var prompt2 = scaleModel == ScaleModel.Panda ? Constants.PandaRequestAbortPrompt : Constants.MettlerRequestAbortPrompt;
-                    return new ScaleScreen(prompt2, new Dictionary<ScaleKeyPress, IUserCommand>
+                    var abortPrompt = scaleModel == ScaleModel.Panda ? Constants.PandaRequestAbortPrompt : Constants.MettlerRequestAbortPrompt;
+                    return new ScaleScreen(abortPrompt, new Dictionary<ScaleKeyPress, IUserCommand>
                     {
                         {ScaleKeyPress.UpperLeft, new AbortBatchCommand(e?.BatchId ?? default, true)},
                         {ScaleKeyPress.UpperRight, new AbortBatchCommand(e?.BatchId ?? default, false)}
@@ -159,8 +159,8 @@ namespace MITEVEX.PaintScale.Mettler.Screen
                 // Shows the same continue prompt as a later underpour, but its keys send
                 // SkipCommand.
                 case SkipIngredientEvent e:
-                    var prompt3 = scaleModel == ScaleModel.Panda ? Constants.PandaUnderpourContinuePrompt : Constants.MettlerUnderpourContinuePrompt;
-                    return new ScaleScreen(prompt3, new Dictionary<ScaleKeyPress, IUserCommand>
+                    var skipPrompt = scaleModel == ScaleModel.Panda ? Constants.PandaUnderpourContinuePrompt : Constants.MettlerUnderpourContinuePrompt;
+                    return new ScaleScreen(skipPrompt, new Dictionary<ScaleKeyPress, IUserCommand>
                     {
                         {ScaleKeyPress.UpperLeft, new SkipCommand(e?.BatchId ?? default, true)},
                         {ScaleKeyPress.UpperRight, new SkipCommand(e?.BatchId ?? default, false)}

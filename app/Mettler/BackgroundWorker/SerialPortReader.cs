@@ -48,8 +48,7 @@ namespace MITEVEX.PaintScale.Mettler.BackgroundWorker
                         {
                             if (!_keyPresses.TryAdd((KeyPress) scaleResponse))
                             {
-                                KeyPress junk;
-                                _keyPresses.TryTake(out junk);
+                                _keyPresses.TryTake(out _);
                                 _keyPresses.TryAdd((KeyPress) scaleResponse);
                             }
                         }

@@ -58,10 +58,8 @@ namespace MITEVEX.PaintScale.Mettler
                     new[] { ResponseType.StableWeightValueReceived, ResponseType.SendStableWeightValueNotExecutable });
             }
             while (response.Type == ResponseType.SendStableWeightValueNotExecutable);
-            var val = response.Params[0];
-
-            var parsed = decimal.Parse(val, CultureInfo.InvariantCulture);
-            return targetAmount + parsed;
+            var measuredWeight = decimal.Parse(response.Params[0], CultureInfo.InvariantCulture);
+            return targetAmount + measuredWeight;
         }
 
         /// <summary>
@@ -166,17 +164,17 @@ namespace MITEVEX.PaintScale.Mettler
                 var device = new MettlerDevice(new BlockingCollection<Command>(1), new BlockingCollection<Response>(), new BlockingCollection<KeyPress>(1), port);
 
                 //first get the serial number and check if it is there
-                using (var serNumCancelation = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
+                using (var serialNumberCancellation = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
                 {
                     var serialNumberResponse = device.WriteResponse(new Command(CommandType.RequestSerialNumber),
-                        new[] { ResponseType.SerialNumberReceived, ResponseType.ErrorSyntax }, serNumCancelation.Token);
+                        new[] { ResponseType.SerialNumberReceived, ResponseType.ErrorSyntax }, serialNumberCancellation.Token);
 
                     // Resends the serial number request for as long as the balance answers with a
                     // syntax error. The 20 second token is the only thing that ends this loop.
                     while (serialNumberResponse.Type == ResponseType.ErrorSyntax)
                     {
                         serialNumberResponse = device.WriteResponse(new Command(CommandType.RequestSerialNumber),
-                            new[] { ResponseType.SerialNumberReceived, ResponseType.ErrorSyntax }, serNumCancelation.Token);
+                            new[] { ResponseType.SerialNumberReceived, ResponseType.ErrorSyntax }, serialNumberCancellation.Token);
                     }
 
                     // Any other response type closes the port and reports no device.
@@ -198,8 +196,8 @@ namespace MITEVEX.PaintScale.Mettler
                     // Shares the same 20 second token as the serial number requests, so the whole
                     // identification sequence has a single deadline. The balance is reset after
                     // the model is read.
-                    var modelResponse = device.WriteResponse(new Command(CommandType.RequestScaleModel), new[] { ResponseType.ScaleModelFound, ResponseType.Closed }, serNumCancelation.Token);
-                    device.WriteResponse(new Command(CommandType.ResetScale), new[] { ResponseType.Closed }, serNumCancelation.Token);
+                    var modelResponse = device.WriteResponse(new Command(CommandType.RequestScaleModel), new[] { ResponseType.ScaleModelFound, ResponseType.Closed }, serialNumberCancellation.Token);
+                    device.WriteResponse(new Command(CommandType.ResetScale), new[] { ResponseType.Closed }, serialNumberCancellation.Token);
 
                     // Only these exact spellings are recognised. Any other model string leaves the
                     // model Unknown, which the check below rejects.
