@@ -19,7 +19,7 @@ public class BatchWorkflowFacade : IBatchWorkflowFacade, IUserEventsFacade
     private readonly IDesktopInterface _scaleUiClient;
     /// <summary>
     /// Holds only the most recently added adapter; AddAdapterAsVisitor replaces it, while command
-    /// subscriptions from earlier adapters stay attached.
+    /// subscriptions from earlier adapters stay attached, once for each adapter however often it is added.
     /// </summary>
     private Action<IUserEvent>? _action;
 
@@ -54,6 +54,7 @@ public class BatchWorkflowFacade : IBatchWorkflowFacade, IUserEventsFacade
 
     public void AddAdapterAsVisitor(IBatchWorkflowAdapter adapter)
     {
+        adapter.BatchCommandDispatcher -= OnCommandReceived;
         adapter.BatchCommandDispatcher += OnCommandReceived;
         _action = userEvent => adapter.HandleEvent(userEvent);
     }

@@ -10,6 +10,7 @@ using MITEVEX.PaintScale.Commands;
 using MITEVEX.PaintScale.DisplayHandlers;
 using MITEVEX.PaintScale.Domain;
 using MITEVEX.PaintScale.Events;
+using MITEVEX.PaintScale.Facade;
 using MITEVEX.PaintScale.Interfaces;
 using MITEVEX.PaintScale.MenuItemsBuilder;
 using MITEVEX.PaintScale.MettlerToledo;
@@ -192,6 +193,22 @@ namespace MITEVEX.PaintScale.Tests.Headless
             adapter.HandleEvent(new BatchClosedEvent(6));
             main.Received(1).SignalCommandFinishedProcessing();
             noBatches.Received(1).ActLikeBatchIsComplete();
+        }
+
+        [Test]
+        public void Facade_AnAdapterStartedAgainAfterReregistration_GivesOneCommandASelection()
+        {
+            var main = Substitute.For<IMainDisplayHandler>();
+            var adapter = new BatchWorkflowAdapter(main, Substitute.For<INoBatchesAvailableHandler>());
+            var facade = new BatchWorkflowFacade(Substitute.For<ILogger>(), Substitute.For<IDesktopInterface>(), Substitute.For<IApplicationCache>());
+            var commands = new List<IBatchCommand>();
+            facade.BatchCommandDispatcher += (_, command) => commands.Add(command);
+
+            adapter.StartBatchSelection(facade);
+            adapter.StartBatchSelection(facade);
+            main.BatchSelected += Raise.Event<EventHandler<Batch>>(main, new Batch { Id = 201 });
+
+            Assert.That(commands.Count, Is.EqualTo(1));
         }
 
         private class ListeningPlaceContainerCommand : PlaceContainerCommand
